@@ -1,0 +1,34 @@
+using Microsoft.AspNetCore.Mvc;
+using DRAVIRIO.Tickets.API.Service;
+using System;
+
+namespace DRAVIRIO.Tickets.API.Controllers
+{
+    [Route("api/[controller]")]
+    [ApiController]
+    public class BatchController : BaseController
+    {
+        private readonly BatchService _batchService;
+
+        public BatchController(BatchService batchService)
+        {
+            _batchService = batchService;
+        }
+
+        [HttpGet]
+        [Route("noticeandclosetkt")]
+        public IActionResult CloseTicket()
+        {
+            try
+            {
+                _batchService.CloseAndNoticeTicket();
+
+                return Ok();
+            }
+            catch (Exception)
+            {
+                return BadRequest();
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace DRAVIRIO.Tickets.API.Models
+{
+    public class ErrorModel
+    {        
+        public int Code {get;set;}
+        public string Message {get;set;}
+        public static ErrorModel NoError()
+        {
+            // Code 0 with an empty message is the value this type uses to mean no error.
+            return new ErrorModel{Code=0,Message=""};
+        }
+    }
+}

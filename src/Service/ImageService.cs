@@ -1,0 +1,45 @@
+using Microsoft.AspNetCore.Http;
+using System.IO;
+using System.Collections.Generic;
+using System;
+using DRAVIRIO.Tickets.API.Service;
+
+namespace DRAVIRIO.Tickets.API.Service
+{
+    public class ImageService : BaseService
+    {
+        public List<string> Upload(IFormCollection dataCollections)
+        {
+            try
+            {
+                var files = dataCollections.Files.GetFiles("images");
+                var urls = new List<string>();
+
+                if (files.Count > 0)
+                {
+                    var folderName = Directory.GetCurrentDirectory() + "\\wwwroot\\images\\";
+                    if (!Directory.Exists(folderName)) Directory.CreateDirectory(folderName);
+                    var basePath = Path.GetFullPath(folderName);
+
+                    foreach (var formFile in files)
+                    {
+                        var fileName = DateTime.Now.ToString("yyyyMMddHHmmssffff") + "-" + Path.GetFileName(formFile.FileName);
+                        var fullPath = folderName + fileName;
+                        if (!Path.GetFullPath(fullPath).StartsWith(basePath, StringComparison.OrdinalIgnoreCase)) continue;
+                        using (var stream = new FileStream(fullPath, FileMode.Create))
+                        {
+                            formFile.CopyTo(stream);
+                            urls.Add(ConfigurationManager.AppSetting["urlbase"] + "images/" + fileName);
+                        }
+                    }
+                }
+                return urls;
+            }
+            catch (Exception e)
+            {
+                SetError(500, "Error en servidor: " + e.Message);
+                return new List<string>();
+            }
+        }
+    }
+}

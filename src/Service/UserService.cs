@@ -1,0 +1,630 @@
+using DRAVIRIO.Tickets.API.Data;
+using DRAVIRIO.Tickets.API.Helpers;
+using DRAVIRIO.Tickets.API.Models.Data;
+using DRAVIRIO.Tickets.API.Models.Dto;
+using Microsoft.EntityFrameworkCore;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Security.Cryptography;
+
+namespace DRAVIRIO.Tickets.API.Service
+{
+    public class UserService : BaseService
+    {
+        #region RESTRICTED  
+
+        public WebUsuario RegisterUser(UserRegisterDto user)
+        {
+            ClearErrors();
+            WebUsuario registeredUser = null;
+            try
+            {
+                //check if any errors in the request. The properties of the request must meet certain criteria
+
+                if (!user.Clave.Equals(user.ConfirmacionClave) || user.Clave.Length < 8)
+                {
+                    SetError(2001, "Las claves no coinciden o no tiene la longitud adecuada");
+                    return null;
+                }
+                else
+                {
+                    using (DataContext context = new DataContext())
+                    {
+                        WebUsuario existingUser = context.WebUsuarios.Where(x => x.Email.Equals(user.Email)).FirstOrDefault();
+
+                        if (existingUser != null)
+                        {
+                            SetError(2003, "El email ya se encuentra registrado como usuario");
+
+                            return null;
+                        }
+                        else
+                        {
+                            CRMService cRMService = new CRMService();
+
+                            long? regisCli = cRMService.GetClientID(user.Cuit);
+
+                            if (cRMService.HasErrors())
+                            {
+                                //we found an error while trying to get the client
+                                SetError(cRMService.LastError.Code, cRMService.LastError.Message);
+                                return null;
+                            }
+
+                            var adminClienteRole = context.WebRoles.Where(x => x.Codigo.Equals("CLA")).FirstOrDefault();
+
+                            if (adminClienteRole != null)
+                            {
+                                var clienteAdmin = context.WebUsuarios.Where(x => x.ClienteId == regisCli && x.RoleId == adminClienteRole.Id).FirstOrDefault();
+
+                                if(clienteAdmin != null) {
+                                    SetError(2012, "El CUIT ingresado ya cuenta con un perfil administrador propio de la empresa. Contáctese con ese usuario para avanzar con el alta que usted desea realizar.");
+                                    return null;
+                                }
+                            }
+
+
+                            //I enforce the "USR" user role in this method, regardless of what is sent in the dto, as the method is only for this general user.
+                            var reqUsrRole = context.WebRoles.Where(x => x.Codigo.Equals("USR")).FirstOrDefault();
+
+                            registeredUser = new WebUsuario()
+                            {
+                                Apellido = user.Apellido,
+                                CelularPais = user.CelularPais,
+                                Celular = user.CelularPais + user.Celular,
+                                ClienteId = regisCli,
+                                Email = user.Email,
+                                Nombre = user.Nombre,
+                                Password = SessionHelper.PasswordHash(user.Clave),
+                                RoleId = reqUsrRole.Id,
+                                VerifCode = RandomNumberGenerator.GetInt32(1000, 10000).ToString(),
+                                VerifTime = null
+                            };
+
+                            //write the user creation to the database
+                            context.Add(registeredUser);
+                            context.SaveChanges();
+
+                            var cliRegis = context.QSACRMCliente.Where(x => x.RegisCli == regisCli).FirstOrDefault();
+                            var newCliCont = new QSACRMClienteContacto()
+                            {
+                                Regis_QSACRMCli = cliRegis.RegisQSACRMCli,
+                                Nombre_QSACRMCliCont = user.Nombre + " " + user.Apellido,
+                                Email_QSACRMCliCont = user.Email,
+                                Interno_QSACRMCliCont = user.Celular,
+                                ID_QSACRMWebUsu = Convert.ToInt32(registeredUser.Id)
+                            };
+
+                            context.Add(newCliCont);
+                        }
+
+                        context.SaveChanges();
+
+                        //to retrieve data from the new user. always needed for sending verification email
+                        var completeUser = context.WebUsuarios.Where(x => x.Email.Equals(user.Email) && x.Password.Equals(SessionHelper.PasswordHash(user.Clave))).FirstOrDefault();
+
+                        //send verification email
+                        var emailHelper = new EmailHelper();
+                        emailHelper.SendEmail(completeUser, (int)EmailHelper.Type.NEW);
+
+                        return completeUser;                      
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message + ex.InnerException?.Message);
+            }
+
+            return null;
+        }
+
+        public void VerifyUser(UserVerifyDto userVerify)
+        {
+            try
+            {
+                using (DataContext context = new DataContext())
+                {
+                    WebUsuario existingUser = context.WebUsuarios.Where(x => x.Id == userVerify.Id).FirstOrDefault();
+
+                    if (existingUser != null)
+                    {
+                        if (existingUser.VerifCode != userVerify.Codigo)
+                        {
+                            SetError(2004, "El codigo de verificacion no coincide");
+                            return;
+                        }
+                        //remove milliseconds. sql server doesnt store them and value cant be used for later comparison.
+                        existingUser.VerifTime = DateTime.Now.AddMilliseconds(-DateTime.Now.Millisecond);
+                        context.Update(existingUser);
+                        context.SaveChanges();
+                    }
+                    else
+                        SetError(2005, "No se encontro un usuario con ese ID");
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+        }
+
+        #endregion
+
+        #region UNRESTRICTED
+
+        public void StartResetPwd(string email)
+        {
+            ClearErrors();
+
+            try
+            {
+                using (DataContext context = new DataContext())
+                {
+                    WebUsuario user = context.WebUsuarios.Where(x => x.Email == email).FirstOrDefault();
+
+                    if (user != null)
+                    {
+                        user.VerifCode = RandomNumberGenerator.GetInt32(1000, 10000).ToString();
+                        context.Update(user);
+                        context.SaveChanges();
+
+                        //if user is found, send rec password email
+                        var emailHelper = new EmailHelper();
+                        emailHelper.SendEmail(user, (int)EmailHelper.Type.RECOVER);
+                    }
+                    else
+                    {
+                        //if user not found, report and exit
+                        SetError(2010, "El email no se encuentra registrado como usuario");
+                        return;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+
+
+        }
+
+        public void ResetPwd(string email, string code, string newPassword, string repeatedNewPassword)
+
+        {
+            ClearErrors();
+
+            try
+            {
+                using (DataContext context = new DataContext())
+                {
+                    WebUsuario user = context.WebUsuarios.Where(x => x.Email == email).FirstOrDefault();
+
+                    if (user != null)
+                    {
+                        if (user.VerifCode != code)
+                        {
+                            SetError(2004, "El codigo de verificacion no coincide");
+                            return;
+                        }
+
+                        if (newPassword != repeatedNewPassword || newPassword.Length < 8)
+                        {
+                            SetError(2001, "Las claves no coinciden o no tiene la longitud adecuada");
+                            return;
+                        }
+
+                        user.Password = SessionHelper.PasswordHash(newPassword);
+                        context.Update(user);
+                        context.SaveChanges();
+
+                        var emailHelper = new EmailHelper();
+                        emailHelper.SendEmail(user, (int)EmailHelper.Type.RECOVERCONF);
+                    }
+                    else
+                    {
+                        SetError(2010, "El email no se encuentra registrado como usuario");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+        }
+
+        public List<User> GetAllUsers(int skip, string roleId, string name, string cuit)
+        {
+            ClearErrors();
+
+            try
+            {
+                if (SessionHelper.IsUsr())
+                {
+                    SetError(2006, "Usuario sin privilegios");
+                    return null;
+                }
+
+                var session = SessionHelper.CurrentSession;
+
+                using (var context = new DataContext())
+                {
+                    var users = from usuario in context.WebUsuarios.Include(x => x.Role) select usuario; //btw this command has a weird syntax just so i can include role in the query sent
+
+                    if (roleId != "")
+                    {                        
+                        users = users.Where(x => x.RoleId == Convert.ToInt32(roleId));
+                    }
+
+                    if (name != "")
+                    {
+                        users = users.Where(x => x.Nombre.Contains(name) || x.Apellido.Contains(name));
+                    }
+
+                    if (cuit != "")
+                    {
+                        users = users.Join(context.Cliente,
+                             usuario => usuario.ClienteId,
+                             cliente => cliente.RegisCli,
+                              (usuario, cliente) => new User
+                              {
+                                  Usuario = usuario,
+                                  Empresa = cliente
+                              }
+                          )
+                        .Where(x => x.Empresa.CuitCli == cuit)
+                        .Select(x => x.Usuario);
+                    }
+
+                    if (session.Tipo.ToUpper().Equals("CLA"))
+                    {
+                        var sessionClienteId = session.Usuario.ClienteId;
+                        users = users.Where(x => x.ClienteId == sessionClienteId);
+                    }
+
+                    var userWithCli = users.GroupJoin(context.Cliente,
+                          q => q.ClienteId,
+                          c => c.RegisCli,
+                          (q, UsuarioCliente) => new
+                          {
+                              q,
+                              UsuarioCliente
+                          }
+                        )
+                                          .SelectMany(
+                                              h => h.UsuarioCliente.DefaultIfEmpty(),
+                                              (q, cliente) => new User
+                                              {
+                                                  Usuario = q.q,
+                                                  Empresa = cliente
+                                              }
+                          ).ToList();
+
+                    /*
+                     * only 10 users per pagination index
+                     */
+                    userWithCli = userWithCli.Skip(skip).Take(10).ToList();
+
+                    return userWithCli;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+
+            return null;
+        }
+
+        public int GetAllUsersCount(string roleId, string name, string cuit)
+        {
+            ClearErrors();
+
+            try
+            {
+                if (SessionHelper.IsUsr())
+                {
+                    SetError(2006, "Usuario sin privilegios");
+                    return 0;
+                }
+
+                var session = SessionHelper.CurrentSession;
+
+                using (var context = new DataContext())
+                {
+                    var users = from usuario in context.WebUsuarios select usuario;
+
+                    if (roleId != "")
+                    {
+                        users = users.Where(x => x.RoleId == Convert.ToInt32(roleId));
+                    }
+
+                    if (name != "")
+                    {
+                        users = users.Where(x => x.Nombre.Contains(name) || x.Apellido.Contains(name));
+                    }
+
+                    if (cuit != "")
+                    {
+                        users = users.Join(context.Cliente,
+                             usuario => usuario.ClienteId,
+                             cliente => cliente.RegisCli,
+                              (usuario, cliente) => new
+                              {
+                                  usuario = usuario,
+                                  cliente = cliente
+                              }
+                          )
+                        .Where(x => x.cliente.CuitCli == cuit)
+                        .Select(x => x.usuario);
+                    }
+
+                    if (session.Tipo.ToUpper().Equals("CLA"))
+                    {
+                        var sessionClienteId = session.Usuario.ClienteId;
+                        users = users.Where(x => x.ClienteId == sessionClienteId);
+                    }
+
+                    return users.Count();
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+
+            return 0;
+        }
+
+        public void Add(UserRegisterDto user)
+        {
+            ClearErrors();
+            try
+            {
+                if (SessionHelper.IsUsr())
+                {
+                    SetError(2006, "Usuario sin privilegios");
+                    return;
+                }
+
+                if (string.IsNullOrEmpty(user.Clave))
+                {
+                    Fail("Clave de usuario");
+                    return;
+                }
+
+                if (user.Clave.Length < 8)
+                {
+                    SetError(2001, "Las claves no coinciden o no tiene la longitud adecuada");
+                    return;
+                }
+
+
+                using (DataContext context = new DataContext())
+                {
+                    CRMService cRMService = new CRMService();
+
+                    long? regisCli = cRMService.GetClientID(user.Cuit);
+
+                    if (cRMService.HasErrors())
+                    {
+                        //we found an error while trying to get the client
+                        SetError(cRMService.LastError.Code, cRMService.LastError.Message);
+                        return;
+                    }
+
+                    if (SessionHelper.IsCla())
+                    {
+                        long loggedId = SessionHelper.GetUserId();
+                        var superUser = context.WebUsuarios.Where(x => x.Id == loggedId).FirstOrDefault();
+
+                        //Force no change even if the req has a different regisCli value. admins cannot choose another company
+                        if (regisCli != superUser.ClienteId)
+                        {
+                            regisCli = superUser.ClienteId;
+                        }
+                    }
+
+                    //check roleId validity
+                    if (user.RoleId == 2)
+                    {
+                        var cliAdmin = context.WebUsuarios.Where(x => x.RoleId == 2 && x.ClienteId == regisCli).FirstOrDefault();
+
+                        if (cliAdmin != null)
+                        {
+                            SetError(2011, "Ya existe un usuario administrador para este cliente.");
+                            return;
+                        }
+                    }
+
+                    WebUsuario webUser = new WebUsuario()
+                    {
+                        Apellido = String.IsNullOrEmpty(user.Apellido) ? Fail("Apellido") : user.Apellido,
+                        Nombre = String.IsNullOrEmpty(user.Nombre) ? Fail("Nombre") : user.Nombre,
+                        ClienteId = regisCli,
+                        RoleId = user.RoleId.HasValue ? (user.RoleId < 1 || user.RoleId > 3 ? long.Parse(Fail("RoleId -> entre 1 y 3")) : user.RoleId.Value) : long.Parse(Fail("RoleId -> entre 1 y 3")),
+                        Email = String.IsNullOrEmpty(user.Email) ? Fail("Email") : user.Email,
+                        CelularPais = user.CelularPais,
+                        Celular = user.CelularPais + user.Celular,
+                        Password = SessionHelper.PasswordHash(user.Clave),
+                        VerifCode = RandomNumberGenerator.GetInt32(1000, 10000).ToString()
+                    };
+
+                    var cliRegis = context.QSACRMCliente.Where(x => x.RegisCli == regisCli).FirstOrDefault();
+                    var newCliCont = new QSACRMClienteContacto()
+                    {
+                        Regis_QSACRMCli = cliRegis.RegisQSACRMCli,
+                        Nombre_QSACRMCliCont = user.Nombre + " " + user.Apellido,
+                        Email_QSACRMCliCont = user.Email,
+                        Interno_QSACRMCliCont = user.Celular
+                    };
+
+                    if (!HasErrors())
+                    {
+                        context.Add(webUser);
+                        context.Add(newCliCont);                        
+                        context.SaveChanges();
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+        }
+
+        private string Fail(string campo)
+        {
+            SetError(2008, "Falta un campo obligatorio. " + campo);
+            return "0";
+        }
+
+        public int Update(long id, UserRegisterDto user)
+        {
+            ClearErrors();
+            try
+            {
+                if (SessionHelper.IsUsr())
+                {
+                    SetError(2006, "Usuario sin privilegios");
+                    return -1;
+                }
+
+                using (var context = new DataContext())
+                {
+                    CRMService cRMService = new CRMService();
+                    WebUsuario tempUsr = context.WebUsuarios.Where(x => x.Id == id).AsNoTracking().FirstOrDefault();
+
+                    if (tempUsr == null)
+                    {
+                        SetError(401, "El registro solicitado no existe");
+                        return -2;
+                    }
+
+                    long? regisCli = cRMService.GetClientID(user.Cuit);
+
+                    WebUsuario webUser = new WebUsuario()
+                    {
+                        Id = id,
+                        Nombre = String.IsNullOrEmpty(user.Nombre) ? tempUsr.Nombre : user.Nombre,
+                        Apellido = String.IsNullOrEmpty(user.Apellido) ? tempUsr.Apellido : user.Apellido,
+                        CelularPais = String.IsNullOrEmpty(user.CelularPais) ? tempUsr.CelularPais : user.CelularPais,
+                        Celular = String.IsNullOrEmpty(user.Celular) ? tempUsr.Celular : user.CelularPais + user.Celular,
+                        ClienteId = !regisCli.HasValue ? tempUsr.ClienteId : regisCli,
+                        Email = String.IsNullOrEmpty(user.Email) ? tempUsr.Email : user.Email,
+                        RoleId = user.RoleId.HasValue ? (user.RoleId < 1 || user.RoleId > 3 ? tempUsr.RoleId : user.RoleId.Value) : tempUsr.RoleId,
+                        Password = String.IsNullOrEmpty(user.Clave) ? tempUsr.Password : SessionHelper.PasswordHash(user.Clave),
+                        VerifCode = String.IsNullOrEmpty(user.Clave) ? tempUsr.VerifCode : RandomNumberGenerator.GetInt32(1000, 10000).ToString(),
+                        VerifTime = tempUsr.VerifTime
+                    };
+
+                    context.Update(webUser);
+                    return context.SaveChanges();
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+
+            return -1;
+        }
+
+        public int DeleteUser(long id)
+        {
+            ClearErrors();
+
+            try
+            {
+                if (SessionHelper.IsUsr())
+                {
+                    SetError(2006, "Usuario sin privilegios");
+                    return -1;
+                }
+
+                using (var context = new DataContext())
+                {
+                    WebUsuario user = context.WebUsuarios.Where(x => x.Id == id).FirstOrDefault();
+
+                    if (user == null)
+                    {
+                        SetError(401, "El registro solicitado no existe");
+                        return -2;
+                    }
+
+                    var hasTicket = context.WebTicket.Where(x => x.UsuarioId == id).FirstOrDefault();
+
+                    if (hasTicket != null)
+                    {
+                        SetError(2009, "El usuario no puede ser eliminado ya que posee tickets a su nombre.");
+                        return -2;
+                    }
+
+                    context.Remove(user);
+                    return context.SaveChanges();
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+
+            return -1;
+        }
+
+        public int UpdateProfile(UserRegisterDto user)
+        {
+            ClearErrors();
+            try
+            {
+                if (!SessionHelper.IsUsr())
+                {
+                    SetError(2013, "El perfil es solamente accesible para los usuarios de tipo USR.");
+                    return -1;
+                }
+
+                using (var context = new DataContext())
+                {
+                    CRMService cRMService = new CRMService();
+
+                    WebUsuario tempUsr = context.WebUsuarios.Where(x => x.Id == SessionHelper.GetUserId()).AsNoTracking().FirstOrDefault();
+
+                    if (tempUsr == null)
+                    {
+                        SetError(401, "El registro solicitado no existe");
+                        return -2;
+                    }
+
+                    long? regisCli = cRMService.GetClientID(user.Cuit);
+
+                    WebUsuario webUser = new WebUsuario()
+                    {
+                        Id = SessionHelper.GetUserId(),
+                        Nombre = String.IsNullOrEmpty(user.Nombre) ? tempUsr.Nombre : user.Nombre,
+                        Apellido = String.IsNullOrEmpty(user.Apellido) ? tempUsr.Apellido : user.Apellido,
+                        CelularPais = String.IsNullOrEmpty(user.CelularPais) ? tempUsr.CelularPais : user.CelularPais,
+                        Celular = String.IsNullOrEmpty(user.Celular) ? tempUsr.Celular : user.CelularPais + user.Celular,
+                        ClienteId = !regisCli.HasValue ? tempUsr.ClienteId : regisCli,
+                        Email = String.IsNullOrEmpty(user.Email) ? tempUsr.Email : user.Email,
+                        RoleId = tempUsr.RoleId,
+                        Password = String.IsNullOrEmpty(user.Clave) ? tempUsr.Password : SessionHelper.PasswordHash(user.Clave),
+                        VerifCode = String.IsNullOrEmpty(user.Clave) ? tempUsr.VerifCode : RandomNumberGenerator.GetInt32(1000, 10000).ToString(),
+                        VerifTime = tempUsr.VerifTime
+                    };
+
+                    context.Update(webUser);
+                    return context.SaveChanges();
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(500, "Error en servidor: " + ex.Message);
+            }
+
+            return -1;
+        }
+
+        #endregion       
+    }
+}
