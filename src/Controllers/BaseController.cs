@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.AspNetCore.Http.Features;
-using DRAVIRIO.Tickets.API.Exceptions;
 using DRAVIRIO.Tickets.API.Helpers;
 using DRAVIRIO.Tickets.API.Models;
 using DRAVIRIO.Tickets.API.Models.Data;

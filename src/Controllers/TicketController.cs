@@ -1,4 +1,3 @@
-using DRAVIRIO.Tickets.API.Exceptions;
 using DRAVIRIO.Tickets.API.Helpers;
 using DRAVIRIO.Tickets.API.Models.Data;
 using Microsoft.AspNetCore.Mvc;

@@ -43,22 +43,22 @@ namespace DRAVIRIO.Tickets.API.Helpers
                 logger.DebugLine($"1. Antes de SWITCH email type", "EmailHelper");
                 switch (emailType)
                 {
-                    case (int)TipoEmail.AltaUsuario:
+                    case Constants.EMAIL_REGISTER_USER:
                         body = GenerateEmailAltaEfector(webUsuario);
                         subject = (customSubject != null) ? customSubject : "Correo de verificacion DRAVIRIO.";
                         break;
-                    case (int)TipoEmail.IniciarCambioPassword:
+                    case Constants.EMAIL_START_CHANGE_PWD:
                         body = GenerateEmailStartChangePwd(webUsuario);
                         subject = (customSubject != null) ? customSubject : "Código para recuperación de constraseña DRAVIRIO.";
                         break;
-                    case (int)TipoEmail.FinalizarCambioPassword:
+                    case Constants.EMAIL_CHANGE_PWD:
                         body = GenerateEmailChangePwd(webUsuario);
                         subject = (customSubject != null) ? customSubject : "Cambio de contraseña DRAVIRIO.";
                         break;
-                    case (int)TipoEmail.AvisoTicketProximoCierre:
+                    case Constants.EMAIL_NOTICE_CLOSE_TICKET:
                         subject = (customSubject != null) ? customSubject : "Sistema DRAVIRIO – Su ticket {numero_ticket} se cerrará dentro de {dias_cierre} días";
                         break;
-                    case (int)TipoEmail.Test:
+                    case Constants.EMAIL_TEST:
                         body = GenerateEmailTest();
                         subject = (customSubject != null) ? customSubject : "Sistema DRAVIRIO – Tickes – prueba de selector de entorno";
                         break;
@@ -135,7 +135,7 @@ namespace DRAVIRIO.Tickets.API.Helpers
             customSubject = customSubject.Replace("{numero_ticket}", nroTicket);
             customSubject = customSubject.Replace("{dias_cierre}", diasCierre.ToString());
 
-            SendEmail(webUsuario, (int)TipoEmail.AvisoTicketProximoCierre, customSubject);
+            SendEmail(webUsuario, Constants.EMAIL_NOTICE_CLOSE_TICKET, customSubject);
         }
 
         private void GenerateEmailNoticeCloseTicket(string nroTicket, string titleTicket, string dateClose)

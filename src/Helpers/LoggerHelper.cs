@@ -12,7 +12,7 @@ namespace DRAVIRIO.Tickets.API.Helpers
         {
             logPath = ConfigurationManager.AppSetting["LogPath"];
 
-            var dirToday = logPath + DateTime.Now.ToString("yyyyMMdd") + @"\";
+            var dirToday = logPath + DateTime.Now.ToString("yyyyMMdd") + "/";
 
             if (!Directory.Exists(dirToday))
             {

@@ -4,6 +4,12 @@ namespace DRAVIRIO.Tickets.API.Models
     {        
         public int Code {get;set;}
         public string Message {get;set;}
+        public ErrorModel() { }
+        public ErrorModel(int code, string message)
+        {
+            Code = code;
+            Message = message;
+        }
         public static ErrorModel NoError()
         {
             // Code 0 with an empty message is the value this type uses to mean no error.

@@ -40,7 +40,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     // ID was not found.
                     if (regisCli == 0)
                     {
-                        SetError(CRMErrorCodes.INVALID_USER.ToInt32(), "El cuit no se encuentra registrado como cliente");
+                        SetError(Errors.ERR_CUIT_NOT_FOUND_CODE, "El cuit no se encuentra registrado como cliente");
                         return null;
                     }
 
@@ -49,7 +49,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(CRMErrorCodes.INTERNAL_ERROR.ToInt32(), "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: " + ex.Message);
                 return null;
             }
         }
@@ -79,7 +79,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     }
                     else
                     {
-                        SetError(CRMErrorCodes.KEY_NOT_FOUND.ToInt32(), "No se encontraron llaves para este cliente");
+                        SetError(Errors.ERR_KEY_NOTFOUND_CODE, "No se encontraron llaves para este cliente");
                         return null;
                     }
 
@@ -88,7 +88,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(CRMErrorCodes.INTERNAL_ERROR.ToInt32(), "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: " + ex.Message);
                 return null;
             }
         }
@@ -126,16 +126,51 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     // This point is reached both when the customer has no CRM record and when the
                     // record has no systems, so both cases share this error.
-                    SetError(CRMErrorCodes.CLIENT_NOT_FOUND.ToInt32(), "No se encontraron clientes para el id dado");
+                    SetError(Errors.ERR_SYSTEMS_CLIENTID_NOTFOUND_CODE, "No se encontraron clientes para el id dado");
                     return null;
                 }
             }
             catch (Exception ex)
             {
-                SetError(CRMErrorCodes.INTERNAL_ERROR.ToInt32(), "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: " + ex.Message);
                 return null;
             }
 
+        }
+        /// <summary>
+        /// The systems actively linked to the licence key whose number is key, each system once.
+        /// </summary>
+        public List<QSACRMSistema> GetSystems(string key)
+        {
+            ClearErrors();
+
+            try
+            {
+                using (DataContext context = new DataContext())
+                {
+                    var sistemas = (from cs in context.QSACRMClienteSistema
+                                    join l in context.QSACRMClienteLlave on cs.RegisQSACRMCliLlav equals l.RegisQSACRMCliLlav
+                                    join s in context.QSACRMSistema on cs.RegisQSACRMSis equals s.Id
+                                    where l.NroLlaveQSACRMCliLlav == key && cs.ActivoQSACRMCliSis
+                                    select new { s.Id, s.Descripcion })
+                                    .Distinct()
+                                    .Select(s => new QSACRMSistema() { Id = s.Id, Descripcion = s.Descripcion })
+                                    .ToList();
+
+                    if (sistemas.Count > 0)
+                    {
+                        return sistemas;
+                    }
+
+                    SetError(Errors.ERR_SYSTEMS_BEYKEY_NOTFOUND_CODE, Errors.ERR_SYSTEMS_BEYKEY_NOTFOUND_MESSAGE);
+                    return null;
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
+                return null;
+            }
         }
         /// <summary>
         /// Uses the same tax ID matching as GetClientID, but returns the whole Cliente entity.
@@ -153,7 +188,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     if (cliente == null)
                     {
-                        SetError(CRMErrorCodes.INVALID_USER.ToInt32(), "El cuit no se encuentra registrado como cliente");
+                        SetError(Errors.ERR_CUIT_NOT_FOUND_CODE, "El cuit no se encuentra registrado como cliente");
                         return null;
                     }
 
@@ -162,7 +197,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(CRMErrorCodes.INTERNAL_ERROR.ToInt32(), "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: " + ex.Message);
                 return null;
             }
         }
@@ -236,7 +271,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(CRMErrorCodes.INTERNAL_ERROR.ToInt32(), "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: " + ex.Message);
                 return null;
             }
         }
@@ -257,7 +292,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(CRMErrorCodes.INTERNAL_ERROR.ToInt32(), "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: " + ex.Message);
                 return null;
             }
         }

@@ -17,7 +17,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 if (files.Count > 0)
                 {
-                    var folderName = Directory.GetCurrentDirectory() + "\\wwwroot\\images\\";
+                    var folderName = Directory.GetCurrentDirectory() + "/wwwroot/images/";
                     if (!Directory.Exists(folderName)) Directory.CreateDirectory(folderName);
                     var basePath = Path.GetFullPath(folderName);
 

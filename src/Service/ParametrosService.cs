@@ -24,7 +24,7 @@ namespace DRAVIRIO.Tickets.API.Service
                 // session kind may read settings.
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(Constants.Error.NoPermisos, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, "Usuario sin privilegios");
                     return new List<WebParametro>();
                 }
                 // A fresh context is opened per call and disposed at the end of the try block, so
@@ -35,7 +35,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(Constants.Error.ErrorGeneral, "Error en servidor: "+e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: "+e.Message);
                 return new List<WebParametro>();
             }
         }
@@ -47,14 +47,14 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(Constants.Error.NoPermisos, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, "Usuario sin privilegios");
                     return;
                 }
                 // An empty string is rejected like null, so a setting can never be cleared to
                 // blank through this method.
                 if (string.IsNullOrEmpty(parametro.Valor))
                 {
-                    SetError(Constants.Error.FaltanDatos, "Falta un campo obligatorio. El campo Valor es obligatorio");
+                    SetError(Errors.ERR_DATA_INVALID_CODE, "Falta un campo obligatorio. El campo Valor es obligatorio");
                     return;
                 }
                 using var db = new DataContext();
@@ -72,13 +72,13 @@ namespace DRAVIRIO.Tickets.API.Service
                 }
                 else
                 {
-                    SetError(Constants.Error.DatoInvalido, "No se encontraron registros");
+                    SetError(Errors.ERR_DATA_NOTFOUND_CODE, "No se encontraron registros");
                     return;
                 }
             }
             catch (Exception e)
             {
-                SetError(Constants.Error.ErrorGeneral, "Error en servidor: "+e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: "+e.Message);
             }
         }
 
@@ -94,11 +94,11 @@ namespace DRAVIRIO.Tickets.API.Service
                 // The whole address string goes in as one Email value on a transient user that is
                 // never saved.
                 WebUsuario usr = new WebUsuario { Email = emails };
-                mailhelper.SendEmail(usr, (int) Constants.EmailTipo.Pruebas);
+                mailhelper.SendEmail(usr, Constants.EMAIL_TEST);
             }
             catch (Exception e)
             {
-                SetError(Constants.Error.ErrorGeneral, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor: " + e.Message);
             }
         }
     }

@@ -143,7 +143,7 @@ namespace DRAVIRIO.Tickets.API.Service
                         parentTicketId = parentTicket.Id;
                     
                     var wwwrootDir =
-                        Directory.GetCurrentDirectory() + "\\wwwroot\\";
+                        Directory.GetCurrentDirectory() + "/wwwroot/";
                     var pathDestinoZipEnc = wwwrootDir + ConfigurationManager.AppSetting["wwwroot"] +
                                             $"{parentTicketId}" + ".zip"; //carpeta destino
                     var pathDestino = wwwrootDir + ConfigurationManager.AppSetting["wwwroot"] + $"{parentTicketId}" +
@@ -414,7 +414,11 @@ namespace DRAVIRIO.Tickets.API.Service
             }
         }
 
-        public List<WebTicket> GetClosedTickets(string pin, string? numeroTicket, DateTime? fechaDesde, DateTime? fechaHasta,
+        /// <summary>
+        /// Root web tickets that the CRM has taken, closed or still open, with the lists' filters
+        /// and the session's scope, newest first.
+        /// </summary>
+        private List<WebTicket> GetTicketsInCrm(bool cerrados, string pin, string? numeroTicket, DateTime? fechaDesde, DateTime? fechaHasta,
             string? sistema)
         {
             using (var context = new DataContext())
@@ -422,7 +426,7 @@ namespace DRAVIRIO.Tickets.API.Service
                 var query = from WebTicket in context.WebTicket
                     join TicketCab in context.QSACRMTicketCab
                         on WebTicket.Pin equals TicketCab.PIN_WT
-                    where WebTicket.ParentId == null && TicketCab.FechaCierre_QSACRMTktCab != null
+                    where WebTicket.ParentId == null && (TicketCab.FechaCierre_QSACRMTktCab != null) == cerrados
                     select new
                     {
                         WebTicket,
@@ -484,6 +488,17 @@ namespace DRAVIRIO.Tickets.API.Service
                 {
                     list.Add(item.WebTicket);
                 }
+
+                return list;
+            }
+        }
+
+        public List<WebTicket> GetClosedTickets(string pin, string? numeroTicket, DateTime? fechaDesde, DateTime? fechaHasta,
+            string? sistema)
+        {
+            using (var context = new DataContext())
+            {
+                List<WebTicket> list = GetTicketsInCrm(true, pin, numeroTicket, fechaDesde, fechaHasta, sistema);
                 
                 if (list != null)
                 {

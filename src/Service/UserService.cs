@@ -106,7 +106,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                         //send verification email
                         var emailHelper = new EmailHelper();
-                        emailHelper.SendEmail(completeUser, (int)EmailHelper.Type.NEW);
+                        emailHelper.SendEmail(completeUser, Constants.EMAIL_REGISTER_USER);
 
                         return completeUser;                      
                     }
@@ -172,7 +172,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                         //if user is found, send rec password email
                         var emailHelper = new EmailHelper();
-                        emailHelper.SendEmail(user, (int)EmailHelper.Type.RECOVER);
+                        emailHelper.SendEmail(user, Constants.EMAIL_START_CHANGE_PWD);
                     }
                     else
                     {
@@ -220,7 +220,7 @@ namespace DRAVIRIO.Tickets.API.Service
                         context.SaveChanges();
 
                         var emailHelper = new EmailHelper();
-                        emailHelper.SendEmail(user, (int)EmailHelper.Type.RECOVERCONF);
+                        emailHelper.SendEmail(user, Constants.EMAIL_CHANGE_PWD);
                     }
                     else
                     {
@@ -375,6 +375,86 @@ namespace DRAVIRIO.Tickets.API.Service
             }
 
             return 0;
+        }
+
+        public User GetUserById(long id)
+        {
+            ClearErrors();
+
+            try
+            {
+                if (SessionHelper.IsUsr())
+                {
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
+                    return null;
+                }
+
+                var session = SessionHelper.CurrentSession;
+
+                using (var context = new DataContext())
+                {
+                    var users = context.WebUsuarios.Where(x => x.Id == id);
+
+                    if (session.Tipo.ToUpper().Equals("CLA"))
+                    {
+                        var sessionClienteId = session.Usuario.ClienteId;
+                        users = users.Where(x => x.ClienteId == sessionClienteId);
+                    }
+
+                    return FindUser(context, users);
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
+            }
+
+            return null;
+        }
+
+        public User GetProfile()
+        {
+            ClearErrors();
+
+            try
+            {
+                if (!SessionHelper.IsUsr())
+                {
+                    SetError(Errors.ERR_REG_PROFILE, Errors.ERR_DATA_PROFILE);
+                    return null;
+                }
+
+                using (var context = new DataContext())
+                {
+                    return FindUser(context, context.WebUsuarios.Where(x => x.Id == SessionHelper.GetUserId()));
+                }
+            }
+            catch (Exception ex)
+            {
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// The first user of the query with its Role, and its Cliente (or null) as Empresa.
+        /// </summary>
+        private User FindUser(DataContext context, IQueryable<WebUsuario> users)
+        {
+            var usuario = users.Include(x => x.Role).FirstOrDefault();
+
+            if (usuario == null)
+            {
+                SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
+                return null;
+            }
+
+            return new User
+            {
+                Usuario = usuario,
+                Empresa = context.Cliente.FirstOrDefault(x => x.RegisCli == usuario.ClienteId)
+            };
         }
 
         public void Add(UserRegisterDto user)
