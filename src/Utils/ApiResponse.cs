@@ -1,25 +1,19 @@
+using DRAVIRIO.Tickets.API.Models;
+
 namespace DRAVIRIO.Tickets.API.Utils
 {
-    public class ApiResponse<T>
+    public class ApiResponse<T> : DataResponse<T>
     {
-        public ApiResponse(T data)
+        public ApiResponse(T data) : base(data)
         {
-            Data = data;
         }
-
-        public T Data { get; }
     }
 
-    public class ApiResponse<T1, T2>
+    public class ApiResponse<T1, T2> : DataResponse<T1, T2>
     {
-        public ApiResponse(T1 data, T2 error)
+        public ApiResponse(T1 data, T2 error) : base(data, error)
         {
-            Data = data;
-            Error = error;
         }
-
-        public T1 Data { get; }
-        public T2 Error { get; }
     }
 
     /// <summary>
