@@ -460,25 +460,8 @@ namespace DRAVIRIO.Tickets.API.Service
                     query = query.Where(x => x.TicketCab.Numero_QSACRMTktCab == Convert.ToInt32(numeroTicket));
                 }
 
-                if (SessionHelper.IsCla())
-                {
-                    // Cliente
-                    var user = context.WebUsuarios.FirstOrDefault(x => x.Id == SessionHelper.GetUserId());
-                    var users = context.WebUsuarios.Where(x => x.ClienteId == user.ClienteId).ToList();
-                    var arrayIds = new long[users.Count];
-
-                    for (int i = 0; i < users.Count; i++)
-                    {
-                        arrayIds[i] = users[i].Id;
-                    }
-
-                    query = query.Where(x => arrayIds.Contains(x.WebTicket.UsuarioId));
-                }
-                else
-                {
-                    // Usuario normal
-                    query = query.Where(x => x.WebTicket.UsuarioId == SessionHelper.GetUserId());
-                }
+                var usuarios = GetScopeUserIds(context);
+                query = query.Where(x => usuarios.Contains(x.WebTicket.UsuarioId));
 
                 List<WebTicket> list = new List<WebTicket>();
                 query = query.OrderByDescending(x => x.WebTicket.DtCreated);
