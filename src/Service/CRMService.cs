@@ -214,7 +214,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     var clienteId = SessionHelper.CurrentSession.Usuario.ClienteId.Value;
 
                     var regisQSACRMCli = context.QSACRMCliente.Where(c => c.RegisCli == clienteId).FirstOrDefault().RegisQSACRMCli;
-                    var clienteSistema = context.QSACRMClienteSistema.Where(x => x.RegisQSACRMCliSis == Convert.ToInt32(idSis) && x.RegisQSACRMCli == regisQSACRMCli).FirstOrDefault();
+                    var clienteSistema = context.QSACRMClienteSistema.Where(x => x.RegisQSACRMSis == Convert.ToInt32(idSis) && x.RegisQSACRMCli == regisQSACRMCli).FirstOrDefault();
                     // Stays 0 when the system is not linked to this customer. Modules whose system
                     // is 0 apply to every system, so they match in either case.
                     byte QSACRMSis = 0;

@@ -62,16 +62,19 @@ public class CrmTests(ApiFixture api)
     [Fact]
     public async Task ModulesOfTheKeyForTheSystemAndForAllSystems()
     {
+        // A link row of no client first, so the system's Id and its link row's id differ.
+        ApiFixture.Save(new QSACRMClienteSistema());
         var client = ApiFixture.AddClient();
+        Assert.NotEqual(client.SistemaId, client.ClienteSistemaId);
         var (_, session) = await api.SignedIn(3, client.ClienteId);
         int bancos = ApiFixture.AddModule(client, "Bancos", 1);
         int asientos = ApiFixture.AddModule(client, "Asientos", 0);
         ApiFixture.AddModule(client, "Otro sistema", 2);
         ApiFixture.AddModule(client, "Inactivo", 1, activo: false);
 
-        var modulos = (await api.Get($"/api/client/modulos/{client.ClienteSistemaId}/{client.Key}", session)).Data.EnumerateArray();
+        var modulos = (await api.Get($"/api/client/modulos/{client.SistemaId}/{client.Key}", session)).Data.EnumerateArray();
 
         Assert.Equal(new[] { (asientos, "Asientos"), (bancos, "Bancos") }, modulos.Select(m => (m.GetProperty("Id").GetInt32(), m.GetProperty("Modulo").GetString())));
-        Assert.Equal(Errors.ERR_MOD_NOTEXIST_CODE, (await api.Get($"/api/client/modulos/{client.ClienteSistemaId}/NO-EXISTE", session)).Code);
+        Assert.Equal(Errors.ERR_MOD_NOTEXIST_CODE, (await api.Get($"/api/client/modulos/{client.SistemaId}/NO-EXISTE", session)).Code);
     }
 }
