@@ -339,33 +339,12 @@ namespace DRAVIRIO.Tickets.API.Service
                         wt.SisId == Convert.ToInt32(sistema));
                 }
 
-                List<WebTicket> list = new List<WebTicket>();
-                if (SessionHelper.IsCla())
-                {
-                    // Cliente
-                    var user = context.WebUsuarios.FirstOrDefault(x => x.Id == SessionHelper.GetUserId());
-                    var users = context.WebUsuarios.Where(x => x.ClienteId == user.ClienteId).ToList();
-                    var arrayIds = new long[users.Count];
-
-                    for (int i = 0; i < users.Count; i++)
-                    {
-                        arrayIds[i] = users[i].Id;
-                    }
-                    
-                    list = query.Where(wt => wt.ParentId == null
-                                             && arrayIds.Contains(wt.UsuarioId)
-                                             && !context.QSACRMTicketCab.Any(tc => tc.PIN_WT == wt.Pin)).OrderByDescending(wt => wt.DtCreated)
-                        .ToList();
-                }
-                else
-                {
-                    // Usuario normal
-                    list = query.Where(wt => wt.ParentId == null
-                                             && wt.UsuarioId == SessionHelper.GetUserId()
-                                             && !context.QSACRMTicketCab.Any(tc => tc.PIN_WT == wt.Pin))
-                        .OrderByDescending(t => t.DtCreated)
-                        .ToList();
-                }
+                var usuarios = GetScopeUserIds(context);
+                List<WebTicket> list = query.Where(wt => wt.ParentId == null
+                                                         && usuarios.Contains(wt.UsuarioId)
+                                                         && !context.QSACRMTicketCab.Any(tc => tc.PIN_WT == wt.Pin))
+                    .OrderByDescending(wt => wt.DtCreated)
+                    .ToList();
 
 
                 if (list != null)
