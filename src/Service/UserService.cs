@@ -4,6 +4,7 @@ using DRAVIRIO.Tickets.API.Models.Data;
 using DRAVIRIO.Tickets.API.Models.Dto;
 using Microsoft.EntityFrameworkCore;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
@@ -12,6 +13,10 @@ namespace DRAVIRIO.Tickets.API.Service
 {
     public class UserService : BaseService
     {
+        // Wrong reset codes per email since the last code was sent; at the limit no code is taken.
+        private const int MaxResetAttempts = 5;
+        private static readonly ConcurrentDictionary<string, int> failedResets = new ConcurrentDictionary<string, int>();
+
         #region RESTRICTED  
 
         public WebUsuario RegisterUser(UserRegisterDto user)
@@ -169,6 +174,7 @@ namespace DRAVIRIO.Tickets.API.Service
                         user.VerifCode = RandomNumberGenerator.GetInt32(1000, 10000).ToString();
                         context.Update(user);
                         context.SaveChanges();
+                        failedResets.TryRemove(email, out _);
 
                         //if user is found, send rec password email
                         var emailHelper = new EmailHelper();
@@ -203,8 +209,10 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     if (user != null)
                     {
-                        if (user.VerifCode != code)
+                        int failed = failedResets.GetValueOrDefault(email);
+                        if (failed >= MaxResetAttempts || user.VerifCode != code)
                         {
+                            failedResets[email] = failed + 1;
                             SetError(2004, "El codigo de verificacion no coincide");
                             return;
                         }
@@ -216,8 +224,11 @@ namespace DRAVIRIO.Tickets.API.Service
                         }
 
                         user.Password = SessionHelper.PasswordHash(newPassword);
+                        //the emailed code serves once
+                        user.VerifCode = RandomNumberGenerator.GetInt32(1000, 10000).ToString();
                         context.Update(user);
                         context.SaveChanges();
+                        failedResets.TryRemove(email, out _);
 
                         var emailHelper = new EmailHelper();
                         emailHelper.SendEmail(user, Constants.EMAIL_CHANGE_PWD);
@@ -483,6 +494,12 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 using (DataContext context = new DataContext())
                 {
+                    if (context.WebUsuarios.Any(x => x.Email.Equals(user.Email)))
+                    {
+                        SetError(2003, "El email ya se encuentra registrado como usuario");
+                        return;
+                    }
+
                     CRMService cRMService = new CRMService();
 
                     long? regisCli = cRMService.GetClientID(user.Cuit);
@@ -523,7 +540,8 @@ namespace DRAVIRIO.Tickets.API.Service
                         Apellido = String.IsNullOrEmpty(user.Apellido) ? Fail("Apellido") : user.Apellido,
                         Nombre = String.IsNullOrEmpty(user.Nombre) ? Fail("Nombre") : user.Nombre,
                         ClienteId = regisCli,
-                        RoleId = user.RoleId.HasValue ? (user.RoleId < 1 || user.RoleId > 3 ? long.Parse(Fail("RoleId -> entre 1 y 3")) : user.RoleId.Value) : long.Parse(Fail("RoleId -> entre 1 y 3")),
+                        //a client admin can't give role 1 (global admin)
+                        RoleId = user.RoleId.HasValue ? (user.RoleId < (SessionHelper.IsCla() ? 2 : 1) || user.RoleId > 3 ? long.Parse(Fail("RoleId -> entre 1 y 3")) : user.RoleId.Value) : long.Parse(Fail("RoleId -> entre 1 y 3")),
                         Email = String.IsNullOrEmpty(user.Email) ? Fail("Email") : user.Email,
                         CelularPais = user.CelularPais,
                         Celular = user.CelularPais + user.Celular,
@@ -574,7 +592,14 @@ namespace DRAVIRIO.Tickets.API.Service
                 using (var context = new DataContext())
                 {
                     CRMService cRMService = new CRMService();
-                    WebUsuario tempUsr = context.WebUsuarios.Where(x => x.Id == id).AsNoTracking().FirstOrDefault();
+                    //a client admin reaches only its client's users
+                    var users = context.WebUsuarios.Where(x => x.Id == id);
+                    if (SessionHelper.IsCla())
+                    {
+                        var sessionClienteId = SessionHelper.CurrentSession.Usuario.ClienteId;
+                        users = users.Where(x => x.ClienteId == sessionClienteId);
+                    }
+                    WebUsuario tempUsr = users.AsNoTracking().FirstOrDefault();
 
                     if (tempUsr == null)
                     {
@@ -583,6 +608,8 @@ namespace DRAVIRIO.Tickets.API.Service
                     }
 
                     long? regisCli = cRMService.GetClientID(user.Cuit);
+                    //as in Add, a client admin cannot choose another company
+                    if (SessionHelper.IsCla()) regisCli = tempUsr.ClienteId;
 
                     WebUsuario webUser = new WebUsuario()
                     {
@@ -593,7 +620,7 @@ namespace DRAVIRIO.Tickets.API.Service
                         Celular = String.IsNullOrEmpty(user.Celular) ? tempUsr.Celular : user.CelularPais + user.Celular,
                         ClienteId = !regisCli.HasValue ? tempUsr.ClienteId : regisCli,
                         Email = String.IsNullOrEmpty(user.Email) ? tempUsr.Email : user.Email,
-                        RoleId = user.RoleId.HasValue ? (user.RoleId < 1 || user.RoleId > 3 ? tempUsr.RoleId : user.RoleId.Value) : tempUsr.RoleId,
+                        RoleId = user.RoleId.HasValue ? (user.RoleId < (SessionHelper.IsCla() ? 2 : 1) || user.RoleId > 3 ? tempUsr.RoleId : user.RoleId.Value) : tempUsr.RoleId,
                         Password = String.IsNullOrEmpty(user.Clave) ? tempUsr.Password : SessionHelper.PasswordHash(user.Clave),
                         VerifCode = String.IsNullOrEmpty(user.Clave) ? tempUsr.VerifCode : RandomNumberGenerator.GetInt32(1000, 10000).ToString(),
                         VerifTime = tempUsr.VerifTime
@@ -625,7 +652,14 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 using (var context = new DataContext())
                 {
-                    WebUsuario user = context.WebUsuarios.Where(x => x.Id == id).FirstOrDefault();
+                    //a client admin reaches only its client's users
+                    var users = context.WebUsuarios.Where(x => x.Id == id);
+                    if (SessionHelper.IsCla())
+                    {
+                        var sessionClienteId = SessionHelper.CurrentSession.Usuario.ClienteId;
+                        users = users.Where(x => x.ClienteId == sessionClienteId);
+                    }
+                    WebUsuario user = users.FirstOrDefault();
 
                     if (user == null)
                     {
@@ -677,6 +711,13 @@ namespace DRAVIRIO.Tickets.API.Service
                     }
 
                     long? regisCli = cRMService.GetClientID(user.Cuit);
+
+                    //a user cannot move itself to another company
+                    if (regisCli.HasValue && regisCli != tempUsr.ClienteId)
+                    {
+                        SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
+                        return -1;
+                    }
 
                     WebUsuario webUser = new WebUsuario()
                     {

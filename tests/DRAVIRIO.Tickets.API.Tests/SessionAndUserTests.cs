@@ -122,6 +122,12 @@ public class SessionAndUserTests(ApiFixture api)
         Assert.Equal(0, (await PostForm("/api/user/reset-pwd", ("email", user.Email), ("code", code), ("newPassword", nueva), ("repeatedNewPassword", nueva))).Code);
 
         Assert.Equal(0, (await api.Post("/api/session/login", new { Email = user.Email, Password = nueva })).Code);
+        Assert.Equal(Errors.ERR_VERIFY_REGIS_CODE, (await PostForm("/api/user/reset-pwd", ("email", user.Email), ("code", code), ("newPassword", "otra-clave-1"), ("repeatedNewPassword", "otra-clave-1"))).Code);
+
+        await PostForm("/api/user/start-reset-pwd", ("email", user.Email));
+        code = Stored(user.Email).VerifCode;
+        for (int i = 0; i < 5; i++) await PostForm("/api/user/reset-pwd", ("email", user.Email), ("code", "0"), ("newPassword", nueva), ("repeatedNewPassword", nueva));
+        Assert.Equal(Errors.ERR_VERIFY_REGIS_CODE, (await PostForm("/api/user/reset-pwd", ("email", user.Email), ("code", code), ("newPassword", nueva), ("repeatedNewPassword", nueva))).Code);
     }
 
     [Fact]
@@ -157,6 +163,26 @@ public class SessionAndUserTests(ApiFixture api)
         Assert.Equal(new[] { claUser.Id, colleague.Id }, list.Body.GetProperty("Items").EnumerateArray().Select(u => u.GetProperty("Id").GetInt64()).Order());
         Assert.Equal("USR", (await api.Get($"/api/user/{colleague.Id}", cla)).Data.GetProperty("Role").GetProperty("Codigo").GetString());
         Assert.Equal(Errors.ERR_CMN_NOT_FOUND_MESSAGE, (await api.Get($"/api/user/{stranger.Id}", cla)).Data.GetProperty("Message").GetString());
+    }
+
+    [Fact]
+    public async Task ClientAdminChangesOnlyItsClientsUsersAndGivesNoGlobalAdminRole()
+    {
+        var client = ApiFixture.AddClient();
+        var (_, cla) = await api.SignedIn(2, client.ClienteId);
+        var colleague = ApiFixture.AddUser(client.ClienteId, 3);
+        var stranger = ApiFixture.AddUser(ApiFixture.AddClient().ClienteId, 3);
+        string email = $"global{ApiFixture.Unique()}@example.com";
+
+        Assert.Equal(HttpStatusCode.NotFound, (await api.Put($"/api/user/{stranger.Id}", new { Nombre = "Ajeno" }, cla)).Status);
+        Assert.Equal(HttpStatusCode.NotFound, (await api.Delete($"/api/user/{stranger.Id}", cla)).Status);
+        Assert.Equal(stranger.Nombre, Stored(stranger.Email).Nombre);
+
+        Assert.Equal(1, (await api.Put($"/api/user/{colleague.Id}", new { RoleId = 1, Cuit = ApiFixture.AddClient().Cuit }, cla)).Data.GetInt32());
+        Assert.Equal((3L, (long?)client.ClienteId), (Stored(colleague.Email).RoleId, Stored(colleague.Email).ClienteId));
+        Assert.Equal(Errors.ERR_DATA_INVALID_CODE, (await api.Post("/api/user", new { Nombre = "N", Apellido = "A", Cuit = client.Cuit, Email = email, Clave = ApiFixture.Password, RoleId = 1 }, cla)).Code);
+        using var db = new DataContext();
+        Assert.False(db.WebUsuarios.Any(u => u.Email == email));
     }
 
     [Fact]
@@ -216,6 +242,9 @@ public class SessionAndUserTests(ApiFixture api)
 
         Assert.Equal(1, (await api.Put("/api/user/profile", new { Apellido = "Nuevo" }, session)).Data.GetInt32());
         Assert.Equal("Nuevo", Stored(usr.Email).Apellido);
+
+        Assert.Equal(Errors.ERR_USER_NO_PRIVILEGE_CODE, (await api.Put("/api/user/profile", new { Cuit = ApiFixture.AddClient().Cuit }, session)).Code);
+        Assert.Equal(usr.ClienteId, Stored(usr.Email).ClienteId);
     }
 
     [Fact]
