@@ -22,12 +22,13 @@ namespace DRAVIRIO.Tickets.API.Service
 
         public void AddTicket(IFormCollection dataCollections)
         {
+            WebTicket parentTicket = null;
+            string previousZipPwd = null; // clave del padre antes de este cambio, hasta que el zip quede cifrado con la nueva
             try
             {
                 var valdeLioDecript2Helper = new VALDELIODecript2Helper();
 
                 long parentTicketId;
-                WebTicket parentTicket;
 
                 string newClaveEncriptada = PinGenerator(10); //  clave encriptada que va en base2 (archivo encriptado con pbe y esta clave guardada en base2)
                 string zipFilePassword = "";
@@ -37,7 +38,7 @@ namespace DRAVIRIO.Tickets.API.Service
                 {
                     var pin = (string) dataCollections["pin"];
 
-                    var modulo = new QSACRMModulo();
+                    QSACRMModulo modulo = null;
                     if (int.TryParse((string) dataCollections["moduloId"], out int moduloId) &&
                         !string.IsNullOrEmpty((string) dataCollections["moduloId"]))
                     {
@@ -58,6 +59,13 @@ namespace DRAVIRIO.Tickets.API.Service
                     parentTicket = dataContext.WebTicket.AsNoTracking().Where(wt =>
                             wt.Pin.Equals(pin) && wt.ParentId == null)
                         .FirstOrDefault();
+
+                    // Solo se responde un ticket del alcance de la sesion.
+                    if (parentTicket != null && !GetScopeUserIds(dataContext).Contains(parentTicket.UsuarioId))
+                    {
+                        SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
+                        return;
+                    }
 
                     // Busco el usuario
                     var usuario = dataContext.WebUsuarios.FirstOrDefault(x => x.Id == SessionHelper.GetUserId());
@@ -123,6 +131,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     if (parentTicket != null)
                     {
                         zipFilePassword = parentTicket.ZipPwd?.Length == 20 ? valdeLioDecript2Helper.Desencriptar128(parentTicket.ZipPwd) : parentTicket.ZipPwd; //que siempre el padre tenga encriptada los 20 bits
+                        previousZipPwd = parentTicket.ZipPwd;
                         parentTicket.ZipPwd = files.Count > 0 ? valdeLioDecript2Helper.Encriptar128(newClaveEncriptada) : parentTicket.ZipPwd; //que siempre el padre tenga encriptada los 20 bits
                         // Actualizar en tabla WebTicket la nueva ClaveZip de este cambios de ticket
                         newTicket.ZipPwd = parentTicket.ZipPwd;
@@ -156,7 +165,7 @@ namespace DRAVIRIO.Tickets.API.Service
                         valdeLioDecript2Helper.EncryptOrDecryptFile256(pathDestinoZipEnc, pathDestino, zipFilePassword, VALDELIODecript2Helper.CryptoAction.ActionDecrypt);
                         var fileBytes = File.ReadAllBytes(pathDestinoZipEnc);
                         
-                        ZipFile zFile = new ZipFile(pathDestinoZipEnc);
+                        using ZipFile zFile = new ZipFile(pathDestinoZipEnc);
                         foreach (var file in files)
                         {
                             using (var itemOutStream = new MemoryStream())
@@ -213,6 +222,14 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
+                // El zip no quedo cifrado con la clave nueva: el padre vuelve a la anterior.
+                if (previousZipPwd != null && previousZipPwd != parentTicket.ZipPwd)
+                {
+                    using var dataContext = new DataContext();
+                    parentTicket.ZipPwd = previousZipPwd;
+                    dataContext.Entry(parentTicket).State = EntityState.Modified;
+                    dataContext.SaveChanges();
+                }
                 SetError(500, $"Error en servidor: {e.Message}");
             }
         }
@@ -502,9 +519,10 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 using (var context = new DataContext())
                 {
+                    var usuarios = GetScopeUserIds(context);
                     var webTicket = context.WebTicket.
                             FirstOrDefault(wt =>
-                            wt.Id == id && wt.ParentId == null);
+                            wt.Id == id && wt.ParentId == null && usuarios.Contains(wt.UsuarioId));
                     if (webTicket == null)
                     {
                         SetError(500, "Error en servidor:  No se encontró el Ticket.");

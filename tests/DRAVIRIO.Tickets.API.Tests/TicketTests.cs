@@ -48,9 +48,14 @@ public class TicketTests(ApiFixture api)
         Assert.Equal(HttpStatusCode.OK, (await api.PostForm("/api/ticket/add", session, followUp, ("dos.txt", Encoding.UTF8.GetBytes("segundo")))).Status);
 
         var child = db.WebTicket.Single(t => t.ParentId == root.Id);
-        Assert.Equal(("Más datos", root.Pin), (child.Texto, child.Pin));
-        var files = Attachments(cif, db.WebTicket.AsNoTracking().Single(t => t.Id == root.Id).ZipPwd);
-        Assert.Equal(new Dictionary<string, string> { ["uno.txt"] = "primero", ["dos.txt"] = "segundo" }, files);
+        Assert.Equal(("Más datos", root.Pin, "Facturación"), (child.Texto, child.Pin, child.ModuloDesc));
+        string zipPwd = db.WebTicket.AsNoTracking().Single(t => t.Id == root.Id).ZipPwd;
+        Assert.Equal(new Dictionary<string, string> { ["uno.txt"] = "primero", ["dos.txt"] = "segundo" }, Attachments(cif, zipPwd));
+
+        File.WriteAllBytes(cif, File.ReadAllBytes(cif)[..^1]);
+        followUp["texto"] = "Con el archivo dañado";
+        Assert.Equal(500, (await api.PostForm("/api/ticket/add", session, followUp, ("tres.txt", Encoding.UTF8.GetBytes("tercero")))).Code);
+        Assert.Equal(zipPwd, db.WebTicket.AsNoTracking().Single(t => t.Id == root.Id).ZipPwd);
     }
 
     [Fact]
@@ -66,11 +71,20 @@ public class TicketTests(ApiFixture api)
         foreignSystem["sisid"] = ApiFixture.AddClient().SistemaId.ToString();
         var noSubject = NewTicket(client, modulo);
         noSubject.Remove("asunto");
+        var noModule = NewTicket(client, modulo);
+        noModule.Remove("moduloId");
 
         Assert.Equal(Errors.ERR_KEY_NOT_BELONGS_CLIENT_CODE, (await api.PostForm("/api/ticket/add", session, foreignKey)).Code);
         Assert.Equal(Errors.ERR_SYSTEM_NOT_BELONGS_CLIENT_CODE, (await api.PostForm("/api/ticket/add", session, foreignSystem)).Code);
         var missing = await api.PostForm("/api/ticket/add", session, noSubject);
         Assert.Equal((HttpStatusCode.BadRequest, Errors.ERR_INCOMPLETE_DATA_CODE), (missing.Status, missing.Code));
+        Assert.Equal(Errors.ERR_INCOMPLETE_DATA_CODE, (await api.PostForm("/api/ticket/add", session, noModule)).Code);
+
+        var (stranger, _) = await api.SignedIn(3);
+        var foreign = new Dictionary<string, string> { ["pin"] = ApiFixture.AddTicket(stranger).Pin, ["texto"] = "Respuesta ajena" };
+        Assert.Equal(Errors.ERR_CMN_NOT_FOUND_CODE, (await api.PostForm("/api/ticket/add", session, foreign)).Code);
+        using var db = new DataContext();
+        Assert.False(db.WebTicket.Any(t => t.Texto == "Respuesta ajena"));
     }
 
     [Fact]
@@ -167,6 +181,7 @@ public class TicketTests(ApiFixture api)
         var ticket = ApiFixture.AddTicket(user);
         var cab = ApiFixture.AddCab(ticket);
 
+        Assert.Equal(HttpStatusCode.BadRequest, (await api.Get($"/api/ticket/close/{ticket.Id}", (await api.SignedIn(3)).Session)).Status);
         Assert.Equal(HttpStatusCode.OK, (await api.Get($"/api/ticket/close/{ticket.Id}", session)).Status);
 
         using (var db = new DataContext())
