@@ -11,8 +11,8 @@ var builder = WebApplication.CreateBuilder(args);
 
 builder.Services.AddControllers()
     .AddJsonOptions(options => options.JsonSerializerOptions.PropertyNamingPolicy = null);
-// One HostService for the whole app: HostMiddleware sets the request's host on it.
-builder.Services.AddSingleton<HostService>();
+// One HostService per request: HostMiddleware sets the request's host on it.
+builder.Services.AddScoped<HostService>();
 builder.Services.AddScoped<BatchService>();
 
 var app = builder.Build();

@@ -10,28 +10,25 @@ namespace DRAVIRIO.Tickets.API.Middlewares
 {
     public class HostMiddleware
     {
-        private readonly HostService _hostService;
         private readonly RequestDelegate _next;
         
-        public HostMiddleware(RequestDelegate next, HostService hostService)
+        public HostMiddleware(RequestDelegate next)
         {
             
             _next = next;
-            _hostService = hostService;
         }
 
         /// <summary>
         /// Runs on every request before the rest of the pipeline, so later code reads the host set
         /// here.
         /// </summary>
-        public async Task Invoke(HttpContext context)
+        public async Task Invoke(HttpContext context, HostService hostService)
         {
             // Host.Value holds the host and port without a scheme. Strip a trailing slash so the
             // stored host has a single form.
             var host = context.Request.Host.Value.TrimEnd('/');
-            // HostService is taken once in the constructor, so one instance is shared by every
-            // request, and concurrent requests write over each other's host.
-            this._hostService.SetHost(host);
+            // HostService is scoped, so each request sets the host on its own instance.
+            hostService.SetHost(host);
 
             // Calling the next middleware delegate in the pipeline
             await _next.Invoke(context);

@@ -2,12 +2,15 @@ using Microsoft.AspNetCore.Http;
 using System.IO;
 using System.Collections.Generic;
 using System;
+using System.Linq;
 using DRAVIRIO.Tickets.API.Service;
 
 namespace DRAVIRIO.Tickets.API.Service
 {
     public class ImageService : BaseService
     {
+        private static readonly string[] ImageExtensions = { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" };
+
         public List<string> Upload(IFormCollection dataCollections)
         {
             try
@@ -23,6 +26,8 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     foreach (var formFile in files)
                     {
+                        // Only image files go to the public images folder.
+                        if (!ImageExtensions.Contains(Path.GetExtension(formFile.FileName).ToLowerInvariant())) continue;
                         var fileName = DateTime.Now.ToString("yyyyMMddHHmmssffff") + "-" + Path.GetFileName(formFile.FileName);
                         var fullPath = folderName + fileName;
                         if (!Path.GetFullPath(fullPath).StartsWith(basePath, StringComparison.OrdinalIgnoreCase)) continue;

@@ -83,13 +83,18 @@ namespace DRAVIRIO.Tickets.API.Service
         }
 
         /// <summary>
-        /// No privilege check and no ClearErrors here, so an error left by an earlier call on this
-        /// instance stays reported.
+        /// No ClearErrors here, so an error left by an earlier call on this instance stays
+        /// reported.
         /// </summary>
         public void SendTestEmail(string emails)
         {
             try
             {
+                if (SessionHelper.IsUsr())
+                {
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, "Usuario sin privilegios");
+                    return;
+                }
                 EmailHelper mailhelper = new EmailHelper();
                 // The whole address string goes in as one Email value on a transient user that is
                 // never saved.

@@ -93,9 +93,17 @@ public class PlumbingTests(ApiFixture api)
         var (_, adm) = await api.SignedIn(1);
         Assert.Equal(0, (await api.Post("/api/parametro/sendtestemail", new { }, adm)).Code);
 
-        var unknownHost = await api.Send(HttpMethod.Post, "/api/parametro/sendtestemail", adm, client: api.ClientFor("otro.example:8080"));
+        var otherHost = api.ClientFor("otro.example:8080");
+        var unknownHost = await api.Send(HttpMethod.Post, "/api/parametro/sendtestemail", adm, client: otherHost);
         Assert.Equal(Errors.ERR_ENVIRONMENT_NOT_FOUND_CODE, unknownHost.Code);
         Assert.Equal(Errors.ERR_ENVIRONMENT_NOT_FOUND_MESSAGE, unknownHost.Data.GetProperty("Message").GetString());
+
+        var concurrent = await Task.WhenAll(Enumerable.Range(0, 40).SelectMany(_ => new[]
+            { api.Post("/api/parametro/sendtestemail", new { }, adm), api.Send(HttpMethod.Post, "/api/parametro/sendtestemail", adm, client: otherHost) }));
+        Assert.All(concurrent.Where((_, i) => i % 2 == 0), reply => Assert.Equal(0, reply.Code));
+
+        var (_, usr) = await api.SignedIn(3);
+        Assert.Equal(Errors.ERR_USER_NO_PRIVILEGE_CODE, (await api.Post("/api/parametro/sendtestemail", new { }, usr)).Code);
     }
 
     [Fact]
@@ -103,9 +111,11 @@ public class PlumbingTests(ApiFixture api)
     {
         var (_, usr) = await api.SignedIn(3);
         byte[] image = [1, 2, 3, 4, 5];
-        var form = new MultipartFormDataContent { { new ByteArrayContent(image), "images", "logo.png" } };
+        var form = new MultipartFormDataContent { { new ByteArrayContent(image), "images", "logo.png" }, { new StringContent("<b>x</b>"), "images", "pagina.html" } };
 
-        string url = (await api.Send(HttpMethod.Post, "/api/image/upload", usr, form)).Data[0].GetString();
+        var urls = (await api.Send(HttpMethod.Post, "/api/image/upload", usr, form)).Data;
+        string url = Assert.Single(urls.EnumerateArray()).GetString();
+        Assert.Empty(Directory.GetFiles(Path.Combine(api.WorkDir, "wwwroot", "images"), "*.html"));
 
         Assert.StartsWith(ConfigurationManager.AppSetting["urlbase"] + "images/", url);
         Assert.Equal(image, await api.Client.GetByteArrayAsync(new Uri(url).AbsolutePath));
