@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
+using DRAVIRIO.Tickets.API.Models;
 using DRAVIRIO.Tickets.API.Service;
 using System;
 
@@ -25,9 +26,9 @@ namespace DRAVIRIO.Tickets.API.Controllers
 
                 return Ok();
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                return BadRequest();
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
             }
         }
     }

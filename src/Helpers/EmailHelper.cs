@@ -104,9 +104,14 @@ namespace DRAVIRIO.Tickets.API.Helpers
                         server.Send(mnsj);
                         logger.DebugLine("6. Email enviado correctamente", "EmailHelper");
                     }
-                    catch (Exception)
+                    catch (Exception ex)
+                    {
+                        logger.DebugLine("ERROR: " + ex.Message, "EmailHelper");
+                    }
+                    finally
                     {
                         server.Dispose();
+                        mnsj.Dispose();
                     }
                 });
             }

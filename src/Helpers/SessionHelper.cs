@@ -127,8 +127,9 @@ namespace DRAVIRIO.Tickets.API.Helpers
                 WebSession session = ctx.WebSessions.Include(x => x.Usuario).FirstOrDefault(x => x.SessionId.Equals(id) && x.DtCreated > expirationDate);
                 return session;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                new LoggerHelper().DebugLine("ERROR: " + ex.Message, "SessionHelper");
                 return null;
             }
         }

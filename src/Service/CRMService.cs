@@ -177,6 +177,7 @@ namespace DRAVIRIO.Tickets.API.Service
         /// </summary>
         public Cliente GetClientByCuit(string cuit)
         {
+            ClearErrors();
             try
             {
                 using (DataContext context = new DataContext())
@@ -213,7 +214,14 @@ namespace DRAVIRIO.Tickets.API.Service
                     // modules are always looked up for the logged-in customer's keys and systems.
                     var clienteId = SessionHelper.CurrentSession.Usuario.ClienteId.Value;
 
-                    var regisQSACRMCli = context.QSACRMCliente.Where(c => c.RegisCli == clienteId).FirstOrDefault().RegisQSACRMCli;
+                    if (!int.TryParse(idSis, out int res))
+                    {
+                        SetError(5001, "El ID no es un numero valido.");
+                        return null;
+                    }
+
+                    // Null when the customer has no CRM record: then nothing below matches.
+                    var regisQSACRMCli = context.QSACRMCliente.Where(c => c.RegisCli == clienteId).FirstOrDefault()?.RegisQSACRMCli;
                     var clienteSistema = context.QSACRMClienteSistema.Where(x => x.RegisQSACRMSis == Convert.ToInt32(idSis) && x.RegisQSACRMCli == regisQSACRMCli).FirstOrDefault();
                     // Stays 0 when the system is not linked to this customer. Modules whose system
                     // is 0 apply to every system, so they match in either case.
@@ -241,8 +249,6 @@ namespace DRAVIRIO.Tickets.API.Service
                             idLlave = llave.RegisQSACRMCliLlav;
                         }
                     }
-                    
-                    if (!int.TryParse(idSis, out int res)) SetError(5001, "El ID no es un numero valido.");
 
                     // Only active modules of the key, for its system or for system 0, sorted by
                     // description.
