@@ -400,19 +400,9 @@ namespace DRAVIRIO.Tickets.API.Service
                     return null;
                 }
 
-                var session = SessionHelper.CurrentSession;
-
                 using (var context = new DataContext())
                 {
-                    var users = context.WebUsuarios.Where(x => x.Id == id);
-
-                    if (session.Tipo.ToUpper().Equals("CLA"))
-                    {
-                        var sessionClienteId = session.Usuario.ClienteId;
-                        users = users.Where(x => x.ClienteId == sessionClienteId);
-                    }
-
-                    return FindUser(context, users);
+                    return FindUser(context, InSessionScope(context.WebUsuarios.Where(x => x.Id == id)));
                 }
             }
             catch (Exception ex)
@@ -446,6 +436,18 @@ namespace DRAVIRIO.Tickets.API.Service
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The users of the query that the session reaches: a client admin only its client's.
+        /// </summary>
+        private static IQueryable<WebUsuario> InSessionScope(IQueryable<WebUsuario> users)
+        {
+            if (!SessionHelper.IsCla())
+                return users;
+
+            var sessionClienteId = SessionHelper.CurrentSession.Usuario.ClienteId;
+            return users.Where(x => x.ClienteId == sessionClienteId);
         }
 
         /// <summary>
@@ -592,14 +594,7 @@ namespace DRAVIRIO.Tickets.API.Service
                 using (var context = new DataContext())
                 {
                     CRMService cRMService = new CRMService();
-                    //a client admin reaches only its client's users
-                    var users = context.WebUsuarios.Where(x => x.Id == id);
-                    if (SessionHelper.IsCla())
-                    {
-                        var sessionClienteId = SessionHelper.CurrentSession.Usuario.ClienteId;
-                        users = users.Where(x => x.ClienteId == sessionClienteId);
-                    }
-                    WebUsuario tempUsr = users.AsNoTracking().FirstOrDefault();
+                    WebUsuario tempUsr = InSessionScope(context.WebUsuarios.Where(x => x.Id == id)).AsNoTracking().FirstOrDefault();
 
                     if (tempUsr == null)
                     {
@@ -652,14 +647,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 using (var context = new DataContext())
                 {
-                    //a client admin reaches only its client's users
-                    var users = context.WebUsuarios.Where(x => x.Id == id);
-                    if (SessionHelper.IsCla())
-                    {
-                        var sessionClienteId = SessionHelper.CurrentSession.Usuario.ClienteId;
-                        users = users.Where(x => x.ClienteId == sessionClienteId);
-                    }
-                    WebUsuario user = users.FirstOrDefault();
+                    WebUsuario user = InSessionScope(context.WebUsuarios.Where(x => x.Id == id)).FirstOrDefault();
 
                     if (user == null)
                     {
