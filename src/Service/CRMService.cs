@@ -222,7 +222,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     // Null when the customer has no CRM record: then nothing below matches.
                     var regisQSACRMCli = context.QSACRMCliente.Where(c => c.RegisCli == clienteId).FirstOrDefault()?.RegisQSACRMCli;
-                    var clienteSistema = context.QSACRMClienteSistema.Where(x => x.RegisQSACRMSis == Convert.ToInt32(idSis) && x.RegisQSACRMCli == regisQSACRMCli).FirstOrDefault();
+                    var clienteSistema = context.QSACRMClienteSistema.Where(x => x.RegisQSACRMSis == res && x.RegisQSACRMCli == regisQSACRMCli).FirstOrDefault();
                     // Stays 0 when the system is not linked to this customer. Modules whose system
                     // is 0 apply to every system, so they match in either case.
                     byte QSACRMSis = 0;
