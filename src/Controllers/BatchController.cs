@@ -28,7 +28,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
     }

@@ -27,7 +27,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -47,7 +47,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -68,7 +68,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -89,7 +89,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -110,7 +110,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -131,7 +131,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 

@@ -32,7 +32,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -48,7 +48,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -72,7 +72,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -97,7 +97,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -122,7 +122,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -138,7 +138,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
 
@@ -155,7 +155,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             }
             catch (Exception e)
             {
-                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(500, "Error en servidor: " + e.Message)));
+                return BadRequest(new DataResponse<ErrorModel>(new ErrorModel(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message)));
             }
         }
     }

@@ -216,7 +216,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     if (!int.TryParse(idSis, out int res))
                     {
-                        SetError(5001, "El ID no es un numero valido.");
+                        SetError(Errors.ERR_MOD_INVALID_ID_CODE, Errors.ERR_MOD_INVALID_ID_MESSAGE);
                         return null;
                     }
 
@@ -268,7 +268,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     // empty list.
                     if (modulos.Count == 0 || modulos == null)
                     {
-                        SetError(5000, "No se encontraron MODULOS.");
+                        SetError(Errors.ERR_MOD_NOTEXIST_CODE, Errors.ERR_MOD_NOTEXIST_MESSAGE);
                         return null;
                     }
 

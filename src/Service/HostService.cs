@@ -31,7 +31,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return false;
             }
         }
@@ -47,7 +47,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return false;
             }
         }
@@ -63,7 +63,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return false;
             }
         }
@@ -89,13 +89,13 @@ namespace DRAVIRIO.Tickets.API.Service
                 }
                 else
                 {
-                    SetError(401, "La URL no coincide con ninguna configurada en el sistema.");
+                    SetError(Errors.ERR_ENVIRONMENT_NOT_FOUND_CODE, Errors.ERR_ENVIRONMENT_NOT_FOUND_MESSAGE);
                 }
                 return emailTest;
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return null;
             }
         }
@@ -121,13 +121,13 @@ namespace DRAVIRIO.Tickets.API.Service
                 }
                 else
                 {
-                    SetError(401, "La URL no coincide con ninguna configurada en el sistema.");
+                    SetError(Errors.ERR_ENVIRONMENT_NOT_FOUND_CODE, Errors.ERR_ENVIRONMENT_NOT_FOUND_MESSAGE);
                 }
                 return emailCc;
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return null;
             }
         }

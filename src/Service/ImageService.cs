@@ -42,7 +42,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return new List<string>();
             }
         }

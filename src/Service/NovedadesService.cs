@@ -18,24 +18,24 @@ namespace DRAVIRIO.Tickets.API.Service
                 //Si es un usuario, no puede acceder a esta función.
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return;
                 }
 
                 //Validación de Dto
                 if (string.IsNullOrEmpty(novedad.Titulo))
                 {
-                    SetError(2008, "Falta un campo obligatorio. El campo Titulo es obligatorio");
+                    SetError(Errors.ERR_DATA_INVALID_CODE, "Falta un campo obligatorio. El campo Titulo es obligatorio");
                     return;
                 }
                 if (string.IsNullOrEmpty(novedad.Texto))
                 {
-                    SetError(2008, "Falta un campo obligatorio. El campo Texto es obligatorio");
+                    SetError(Errors.ERR_DATA_INVALID_CODE, "Falta un campo obligatorio. El campo Texto es obligatorio");
                     return;
                 }
                 if (novedad.Vencimiento == DateTime.MinValue)
                 {
-                    SetError(2008, "Falta un campo obligatorio. El campo Vencimiento es obligatorio");
+                    SetError(Errors.ERR_DATA_INVALID_CODE, "Falta un campo obligatorio. El campo Vencimiento es obligatorio");
                     return;
                 }
 
@@ -57,7 +57,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
             }
         }
 
@@ -69,24 +69,24 @@ namespace DRAVIRIO.Tickets.API.Service
                 //Si es un usuario, no puede acceder a esta función.
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return;
                 }
 
                 //Validación de Dto
                 if (string.IsNullOrEmpty(novedad.Titulo))
                 {
-                    SetError(2008, "Falta un campo obligatorio. El campo Titulo es obligatorio");
+                    SetError(Errors.ERR_DATA_INVALID_CODE, "Falta un campo obligatorio. El campo Titulo es obligatorio");
                     return;
                 }
                 if (string.IsNullOrEmpty(novedad.Texto))
                 {
-                    SetError(2008, "Falta un campo obligatorio. El campo Texto es obligatorio");
+                    SetError(Errors.ERR_DATA_INVALID_CODE, "Falta un campo obligatorio. El campo Texto es obligatorio");
                     return;
                 }
                 if (novedad.Vencimiento == DateTime.MinValue)
                 {
-                    SetError(2008, "Falta un campo obligatorio. El campo Vencimiento es obligatorio");
+                    SetError(Errors.ERR_DATA_INVALID_CODE, "Falta un campo obligatorio. El campo Vencimiento es obligatorio");
                     return;
                 }
 
@@ -106,13 +106,13 @@ namespace DRAVIRIO.Tickets.API.Service
                 }
                 else
                 {
-                    SetError(2007, "No se encontraron registros");
+                    SetError(Errors.ERR_DATA_NOTFOUND_CODE, Errors.ERR_DATA_NOTFOUND_MESSAGE);
                     return;
                 }
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
             }
         }
 
@@ -123,14 +123,14 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return false;
                 }
                 using var _context = new DataContext();
                 var registro = _context.WebNovedad.Where(x => x.Id == id).FirstOrDefault();
                 if (registro == null)
                 {
-                    SetError(401, "El registro solicitado no existe");
+                    SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
                     return false;
                 }
                 _context.Remove(registro);
@@ -139,7 +139,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return false;
             }
         }
@@ -151,7 +151,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return new List<WebNovedad>();
                 }
                 using var _context = new DataContext();
@@ -171,7 +171,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return new List<WebNovedad>();
             }
         }
@@ -198,7 +198,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return new List<WebNovedad>();
             }
         }
@@ -220,7 +220,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, "Error en servidor: " + e.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
                 return false;
             }
         }

@@ -91,33 +91,33 @@ namespace DRAVIRIO.Tickets.API.Service
                                             x.Id == long.Parse((string) dataCollections["sisid"]));
                                         if (qsacrmSistema == null)
                                         {
-                                            SetError(3004,
-                                                "El sistema brindado no pertenece al cliente seleccionado");
+                                            SetError(Errors.ERR_SYSTEM_NOT_BELONGS_CLIENT_CODE,
+                                                Errors.ERR_SYSTEM_NOT_BELONGS_CLIENT_MESSAGE);
                                             return;
                                         }
                                     }
                                     else
                                     {
-                                        SetError(3001, "No se encontraron sistemas para la llave dada");
+                                        SetError(Errors.ERR_SYSTEMS_BEYKEY_NOTFOUND_CODE, Errors.ERR_SYSTEMS_BEYKEY_NOTFOUND_MESSAGE);
                                         return;
                                     }
                                 }
                                 else
                                 {
-                                    SetError(3003, "La llave brindada no pertenece al cliente seleccionado");
+                                    SetError(Errors.ERR_KEY_NOT_BELONGS_CLIENT_CODE, Errors.ERR_KEY_NOT_BELONGS_CLIENT_MESSAGE);
                                     return;
                                 }
                             }
                             else
                             {
-                                SetError(3000, "No se encontraron llaves para este cliente");
+                                SetError(Errors.ERR_KEY_NOTFOUND_CODE, Errors.ERR_KEY_NOTFOUND_MESSAGE);
                                 return;
                             }
                         }
                     }
                     else
                     {
-                        SetError(2005, "No se encontro un usuario con ese ID");
+                        SetError(Errors.ERR_VERIFY_ID_NOTFOUND_CODE, Errors.ERR_VERIFY_ID_NOTFOUND_MESSAGE);
                         return;
                     }
 
@@ -230,7 +230,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     dataContext.Entry(parentTicket).State = EntityState.Modified;
                     dataContext.SaveChanges();
                 }
-                SetError(500, $"Error en servidor: {e.Message}");
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message);
             }
         }
 
@@ -304,7 +304,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
         private StringValues Fail(string value)
         {
-            SetError(300, $"Faltan datos en la peticion" + $": {value} >UserId: {SessionHelper.GetUserId()}");
+            SetError(Errors.ERR_INCOMPLETE_DATA_CODE, Errors.ERR_INCOMPLETE_DATA_MESSAGE + $": {value} >UserId: {SessionHelper.GetUserId()}");
             return "0";
         }
 
@@ -404,7 +404,7 @@ namespace DRAVIRIO.Tickets.API.Service
                 }
 
 
-                SetError(500, $"Error en servidor: " +
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE +
                               $" No se pudo obtener lista >UsuarioId: {SessionHelper.GetUserId()}");
                 return null;
             }
@@ -506,7 +506,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     return list;
                 }
 
-                SetError(500, $"Error en servidor: " +
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE +
                               $" No se pudo obtener lista >UsuarioId: {SessionHelper.GetUserId()}");
                 return null;
             }
@@ -525,7 +525,7 @@ namespace DRAVIRIO.Tickets.API.Service
                             wt.Id == id && wt.ParentId == null && usuarios.Contains(wt.UsuarioId));
                     if (webTicket == null)
                     {
-                        SetError(500, "Error en servidor:  No se encontró el Ticket.");
+                        SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor:  No se encontró el Ticket.");
                         return false;
                     }
                     
@@ -535,13 +535,13 @@ namespace DRAVIRIO.Tickets.API.Service
  
                     if (QSACRMTicket == null)
                     {
-                        SetError(500, "Error en servidor:  No se encontró el Ticket.");
+                        SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor:  No se encontró el Ticket.");
                         return false;
                     }
                     
                     if (QSACRMTicket.Cerrado == true)
                     {
-                        SetError(500, "Error en servidor:  Ticket cerrado previamente.");
+                        SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor:  Ticket cerrado previamente.");
                         return false;
                     }
 
@@ -556,7 +556,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception)
             {
-                SetError(500, $"Error en servidor: " + $" No se pudo cerrar ticket >UsuarioId: {SessionHelper.GetUserId()}");
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + $" No se pudo cerrar ticket >UsuarioId: {SessionHelper.GetUserId()}");
                 return false;
             }
         }
@@ -568,31 +568,31 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if ((webCalificacionDto.Canales < 1) || (webCalificacionDto.Canales > 5))
                 {
-                    SetError(6000, "El campo Canales debe contener un número entero entre 1 y 5.");
+                    SetError(Errors.ERR_SUR_INVALID_CHANNELS_CODE, Errors.ERR_SUR_INVALID_CHANNELS_MESSAGE);
                     return null;
                 }
                 
                 if ((webCalificacionDto.Interaccion < 1) || (webCalificacionDto.Interaccion > 5))
                 {
-                    SetError(6001, "El campo Interacción debe contener un número entero entre 1 y 5.");
+                    SetError(Errors.ERR_SUR_INVALID_INTERACTION_CODE, Errors.ERR_SUR_INVALID_INTERACTION_MESSAGE);
                     return null;
                 }
                 
                 if ((webCalificacionDto.TiemposResolucion < 1) || (webCalificacionDto.TiemposResolucion > 5))
                 {
-                    SetError(6002, "El campo Tiempos de Resolución debe contener un número entero entre 1 y 5.");
+                    SetError(Errors.ERR_SUR_INVALID_RESOLUTION_TIME_CODE, Errors.ERR_SUR_INVALID_RESOLUTION_TIME_MESSAGE);
                     return null;
                 }
 
                 if ((webCalificacionDto.Satisfaccion < 1) || (webCalificacionDto.Satisfaccion > 5))
                 {
-                    SetError(6003, "El campo Satisfacción debe contener un número entero entre 1 y 5.");
+                    SetError(Errors.ERR_SUR_INVALID_SATISFACTION_CODE, Errors.ERR_SUR_INVALID_SATISFACTION_MESSAGE);
                     return null;
                 }
 
                 if ((webCalificacionDto.Comentario != null) && (webCalificacionDto.Comentario.Length > 255))
                 {
-                    SetError(6004, "El campo Comentario debe contener como máximo 255 caracteres.");
+                    SetError(Errors.ERR_SUR_INVALID_COMMENT_CODE, Errors.ERR_SUR_INVALID_COMMENT_MESSAGE);
                     return null;
                 }
 
@@ -603,7 +603,7 @@ namespace DRAVIRIO.Tickets.API.Service
                             x.Id == webCalificacionDto.TicketId);
                     if (webTicket == null)
                     {
-                        SetError(401, "El registro solicitado no existe");
+                        SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
                         return null;
                     }
                     
@@ -626,7 +626,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception e)
             {
-                SetError(500, $"Error en servidor: " + e.Message + e.InnerException?.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + e.Message + e.InnerException?.Message);
                 return null;
             }
         }

@@ -29,7 +29,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 if (!user.Clave.Equals(user.ConfirmacionClave) || user.Clave.Length < 8)
                 {
-                    SetError(2001, "Las claves no coinciden o no tiene la longitud adecuada");
+                    SetError(Errors.ERR_REG_INVALID_PASS_CODE, Errors.ERR_REG_INVALID_PASS_MESSAGE);
                     return null;
                 }
                 else
@@ -40,7 +40,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                         if (existingUser != null)
                         {
-                            SetError(2003, "El email ya se encuentra registrado como usuario");
+                            SetError(Errors.ERR_USER_REGISTRED_CODE, Errors.ERR_USER_REGISTRED_MESSAGE);
 
                             return null;
                         }
@@ -64,7 +64,7 @@ namespace DRAVIRIO.Tickets.API.Service
                                 var clienteAdmin = context.WebUsuarios.Where(x => x.ClienteId == regisCli && x.RoleId == adminClienteRole.Id).FirstOrDefault();
 
                                 if(clienteAdmin != null) {
-                                    SetError(2012, "El CUIT ingresado ya cuenta con un perfil administrador propio de la empresa. Contáctese con ese usuario para avanzar con el alta que usted desea realizar.");
+                                    SetError(Errors.ERR_REG_EXIST_CLA_ADMIN, Errors.ERR_DATA_EXIST_CLA_ADMIN_MESSAGE);
                                     return null;
                                 }
                             }
@@ -119,7 +119,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message + ex.InnerException?.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message + ex.InnerException?.Message);
             }
 
             return null;
@@ -137,7 +137,7 @@ namespace DRAVIRIO.Tickets.API.Service
                     {
                         if (existingUser.VerifCode != userVerify.Codigo)
                         {
-                            SetError(2004, "El codigo de verificacion no coincide");
+                            SetError(Errors.ERR_VERIFY_REGIS_CODE, Errors.ERR_VERIFY_REGIS_MESSAGE);
                             return;
                         }
                         //remove milliseconds. sql server doesnt store them and value cant be used for later comparison.
@@ -146,12 +146,12 @@ namespace DRAVIRIO.Tickets.API.Service
                         context.SaveChanges();
                     }
                     else
-                        SetError(2005, "No se encontro un usuario con ese ID");
+                        SetError(Errors.ERR_VERIFY_ID_NOTFOUND_CODE, Errors.ERR_VERIFY_ID_NOTFOUND_MESSAGE);
                 }
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
         }
 
@@ -183,14 +183,14 @@ namespace DRAVIRIO.Tickets.API.Service
                     else
                     {
                         //if user not found, report and exit
-                        SetError(2010, "El email no se encuentra registrado como usuario");
+                        SetError(Errors.ERR_REG_INVALID_EMAIL, Errors.ERR_DATA_INVALID_EMAIL);
                         return;
                     }
                 }
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
 
 
@@ -213,13 +213,13 @@ namespace DRAVIRIO.Tickets.API.Service
                         if (failed >= MaxResetAttempts || user.VerifCode != code)
                         {
                             failedResets[email] = failed + 1;
-                            SetError(2004, "El codigo de verificacion no coincide");
+                            SetError(Errors.ERR_VERIFY_REGIS_CODE, Errors.ERR_VERIFY_REGIS_MESSAGE);
                             return;
                         }
 
                         if (newPassword != repeatedNewPassword || newPassword.Length < 8)
                         {
-                            SetError(2001, "Las claves no coinciden o no tiene la longitud adecuada");
+                            SetError(Errors.ERR_REG_INVALID_PASS_CODE, Errors.ERR_REG_INVALID_PASS_MESSAGE);
                             return;
                         }
 
@@ -235,13 +235,13 @@ namespace DRAVIRIO.Tickets.API.Service
                     }
                     else
                     {
-                        SetError(2010, "El email no se encuentra registrado como usuario");
+                        SetError(Errors.ERR_REG_INVALID_EMAIL, Errors.ERR_DATA_INVALID_EMAIL);
                     }
                 }
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
         }
 
@@ -253,7 +253,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return null;
                 }
 
@@ -322,7 +322,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
 
             return null;
@@ -336,7 +336,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return 0;
                 }
 
@@ -382,7 +382,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
 
             return 0;
@@ -477,7 +477,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return;
                 }
 
@@ -489,7 +489,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 if (user.Clave.Length < 8)
                 {
-                    SetError(2001, "Las claves no coinciden o no tiene la longitud adecuada");
+                    SetError(Errors.ERR_REG_INVALID_PASS_CODE, Errors.ERR_REG_INVALID_PASS_MESSAGE);
                     return;
                 }
 
@@ -498,7 +498,7 @@ namespace DRAVIRIO.Tickets.API.Service
                 {
                     if (context.WebUsuarios.Any(x => x.Email.Equals(user.Email)))
                     {
-                        SetError(2003, "El email ya se encuentra registrado como usuario");
+                        SetError(Errors.ERR_USER_REGISTRED_CODE, Errors.ERR_USER_REGISTRED_MESSAGE);
                         return;
                     }
 
@@ -532,7 +532,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                         if (cliAdmin != null)
                         {
-                            SetError(2011, "Ya existe un usuario administrador para este cliente.");
+                            SetError(Errors.ERR_REG_EXIST_ADMIN, Errors.ERR_DATA_EXIST_ADMIN_MESSAGE);
                             return;
                         }
                     }
@@ -570,13 +570,13 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
         }
 
         private string Fail(string campo)
         {
-            SetError(2008, "Falta un campo obligatorio. " + campo);
+            SetError(Errors.ERR_DATA_INVALID_CODE, Errors.ERR_DATA_INVALID_MESSAGE + campo);
             return "0";
         }
 
@@ -587,7 +587,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return -1;
                 }
 
@@ -598,7 +598,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     if (tempUsr == null)
                     {
-                        SetError(401, "El registro solicitado no existe");
+                        SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
                         return -2;
                     }
 
@@ -627,7 +627,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
 
             return -1;
@@ -641,7 +641,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (SessionHelper.IsUsr())
                 {
-                    SetError(2006, "Usuario sin privilegios");
+                    SetError(Errors.ERR_USER_NO_PRIVILEGE_CODE, Errors.ERR_USER_NO_PRIVILEGE_MESSAGE);
                     return -1;
                 }
 
@@ -651,7 +651,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     if (user == null)
                     {
-                        SetError(401, "El registro solicitado no existe");
+                        SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
                         return -2;
                     }
 
@@ -659,7 +659,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     if (hasTicket != null)
                     {
-                        SetError(2009, "El usuario no puede ser eliminado ya que posee tickets a su nombre.");
+                        SetError(Errors.ERR_REG_CANNOT_DELETE, Errors.ERR_DATA_DELETE_MESSAGE);
                         return -2;
                     }
 
@@ -669,7 +669,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
 
             return -1;
@@ -682,7 +682,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 if (!SessionHelper.IsUsr())
                 {
-                    SetError(2013, "El perfil es solamente accesible para los usuarios de tipo USR.");
+                    SetError(Errors.ERR_REG_PROFILE, Errors.ERR_DATA_PROFILE);
                     return -1;
                 }
 
@@ -694,7 +694,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                     if (tempUsr == null)
                     {
-                        SetError(401, "El registro solicitado no existe");
+                        SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
                         return -2;
                     }
 
@@ -728,7 +728,7 @@ namespace DRAVIRIO.Tickets.API.Service
             }
             catch (Exception ex)
             {
-                SetError(500, "Error en servidor: " + ex.Message);
+                SetError(Errors.ERR_CMN_UNEXPECTED_CODE, Errors.ERR_CMN_UNEXPECTED_MESSAGE + ex.Message);
             }
 
             return -1;
