@@ -41,8 +41,6 @@ namespace DRAVIRIO.Tickets.API.Controllers
                             return;
                         }
                     }
-                    string controller = context.ActionDescriptor.RouteValues["controller"] + "Controller";
-                    string action = context.ActionDescriptor.RouteValues["action"];
                 }
             }
         }

@@ -120,7 +120,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
             try
             {
                 NovedadesService novedadesService = new NovedadesService();
-                var data = novedadesService.ReadNovedad(id);
+                novedadesService.ReadNovedad(id);
 
                 if (novedadesService.HasErrors())
                 {

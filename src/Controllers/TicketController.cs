@@ -132,7 +132,7 @@ namespace DRAVIRIO.Tickets.API.Controllers
         {
             try
             {
-                var closeTicket = ticketService.CloseTicketById(id);
+                ticketService.CloseTicketById(id);
                 if (ticketService.HasErrors()) return BadRequest(new DataResponse<ErrorModel>(ticketService.LastError));
                 return Ok();
             }

@@ -26,10 +26,9 @@ namespace DRAVIRIO.Tickets.API.Helpers
         {
             try
             {
-                string pathSaveFile = fileName;
                 string content = "[" + modulo + "] | [" + DateTime.Now.ToString("yyyy-MM-dd - HH:mm:ss.FFFF") + "] | " + text;
 
-                using StreamWriter sw = new StreamWriter(pathSaveFile, true);
+                using StreamWriter sw = new StreamWriter(fileName, true);
                 sw.WriteLine(content);
                 sw.WriteLine(" ");
             }

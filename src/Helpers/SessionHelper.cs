@@ -74,18 +74,14 @@ namespace DRAVIRIO.Tickets.API.Helpers
             //En caso que no tenga session activa se le crea una
             if (webSession == null)
             {
-                string sessionId = Guid.NewGuid().ToString();
-                DateTime dtCreated = DateTime.Now;
-                DateTime dtDeleted = new DateTime(2000, 1, 1);
-
                 var session = new WebSession()
                 {
                     Tipo = tipo,
                     UsuarioId = usuarioId,
                     Email = email,
-                    SessionId = sessionId,
-                    DtCreated = dtCreated,
-                    DtDeleted = dtDeleted
+                    SessionId = Guid.NewGuid().ToString(),
+                    DtCreated = DateTime.Now,
+                    DtDeleted = new DateTime(2000, 1, 1)
                 };
 
                 ctx.WebSessions.Add(session);
@@ -106,16 +102,13 @@ namespace DRAVIRIO.Tickets.API.Helpers
                 byte[] bytes = sha256Hash.ComputeHash(Encoding.UTF8.GetBytes(password));
 
                 // Convertir de byte[] a string.
-                string hashedPassword = BitConverter.ToString(bytes).Replace("-", "").ToLower();
-
-                return hashedPassword;
+                return BitConverter.ToString(bytes).Replace("-", "").ToLower();
             }
         }
 
         public static int GetSecondsForExpiration()
         {
-            int secondsToExpire = Convert.ToInt32(ConfigurationManager.AppSetting["SessionExpirationInSeconds"]);
-            return secondsToExpire;
+            return Convert.ToInt32(ConfigurationManager.AppSetting["SessionExpirationInSeconds"]);
         }
 
         public static WebSession ValidateSession(string id)
@@ -124,8 +117,7 @@ namespace DRAVIRIO.Tickets.API.Helpers
             {
                 using var ctx = new DataContext();
                 DateTime expirationDate = DateTime.Now.AddSeconds(-GetSecondsForExpiration());
-                WebSession session = ctx.WebSessions.Include(x => x.Usuario).FirstOrDefault(x => x.SessionId.Equals(id) && x.DtCreated > expirationDate);
-                return session;
+                return ctx.WebSessions.Include(x => x.Usuario).FirstOrDefault(x => x.SessionId.Equals(id) && x.DtCreated > expirationDate);
             }
             catch (Exception ex)
             {

@@ -26,7 +26,7 @@ namespace DRAVIRIO.Tickets.API.Service
             try
             {
                 using var _context = new DataContext();
-                var parametro = _context.WebParametro.Where(x => x.Codigo.Equals("DEVURL")).FirstOrDefault()?.Valor.Replace("https://", "").Replace("http://", "").TrimEnd('/').TrimEnd('/');
+                var parametro = _context.WebParametro.Where(x => x.Codigo.Equals("DEVURL")).FirstOrDefault()?.Valor.Replace("https://", "").Replace("http://", "").TrimEnd('/');
                 return _host == parametro;
             }
             catch (Exception e)
@@ -42,7 +42,7 @@ namespace DRAVIRIO.Tickets.API.Service
             try
             {
                 using var _context = new DataContext();
-                var parametro = _context.WebParametro.Where(x => x.Codigo.Equals("QAURL")).FirstOrDefault()?.Valor.Replace("https://", "").Replace("http://", "").TrimEnd('/').TrimEnd('/');
+                var parametro = _context.WebParametro.Where(x => x.Codigo.Equals("QAURL")).FirstOrDefault()?.Valor.Replace("https://", "").Replace("http://", "").TrimEnd('/');
                 return _host == parametro;
             }
             catch (Exception e)
@@ -58,7 +58,7 @@ namespace DRAVIRIO.Tickets.API.Service
             try
             {
                 using var _context = new DataContext();
-                var parametro = _context.WebParametro.Where(x => x.Codigo.Equals("PRODURL")).FirstOrDefault()?.Valor.Replace("https://", "").Replace("http://", "").TrimEnd('/').TrimEnd('/');
+                var parametro = _context.WebParametro.Where(x => x.Codigo.Equals("PRODURL")).FirstOrDefault()?.Valor.Replace("https://", "").Replace("http://", "").TrimEnd('/');
                 return _host == parametro;
             }
             catch (Exception e)

@@ -30,8 +30,7 @@ namespace DRAVIRIO.Tickets.API.Service
                 // A fresh context is opened per call and disposed at the end of the try block, so
                 // returned entities are detached.
                 using var db = new DataContext();
-                var parametros = db.WebParametro.ToList();
-                return parametros;
+                return db.WebParametro.ToList();
             }
             catch (Exception e)
             {

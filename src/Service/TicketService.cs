@@ -39,8 +39,8 @@ namespace DRAVIRIO.Tickets.API.Service
                     var pin = (string) dataCollections["pin"];
 
                     QSACRMModulo modulo = null;
-                    if (int.TryParse((string) dataCollections["moduloId"], out int moduloId) &&
-                        !string.IsNullOrEmpty((string) dataCollections["moduloId"]))
+                    if (int.TryParse(dataCollections["moduloId"], out int moduloId) &&
+                        !string.IsNullOrEmpty(dataCollections["moduloId"]))
                     {
                        modulo = (from cm in dataContext.QSACRMClienteModulo
                             join c in dataContext.QSACRMModulo on
@@ -88,7 +88,7 @@ namespace DRAVIRIO.Tickets.API.Service
                                     if (qsacrmSistemas != null)
                                     {
                                         var qsacrmSistema = qsacrmSistemas.FirstOrDefault(x =>
-                                            x.Id == long.Parse((string) dataCollections["sisid"]));
+                                            x.Id == long.Parse(dataCollections["sisid"]));
                                         if (qsacrmSistema == null)
                                         {
                                             SetError(Errors.ERR_SYSTEM_NOT_BELONGS_CLIENT_CODE,
@@ -163,7 +163,6 @@ namespace DRAVIRIO.Tickets.API.Service
                         // Hay que desenciptar el cif y actualizar el zip con los nuevos adjuntos.
                         // Desencripto
                         valdeLioDecript2Helper.EncryptOrDecryptFile256(pathDestinoZipEnc, pathDestino, zipFilePassword, VALDELIODecript2Helper.CryptoAction.ActionDecrypt);
-                        var fileBytes = File.ReadAllBytes(pathDestinoZipEnc);
                         
                         using ZipFile zFile = new ZipFile(pathDestinoZipEnc);
                         foreach (var file in files)
@@ -174,12 +173,9 @@ namespace DRAVIRIO.Tickets.API.Service
                                 
                                 file.CopyTo(itemOutStream);
                                 
-                                byte[] dataBytes = itemOutStream.ToArray(); // Data is bytes, which is your data
-                                
                                 var sds = new CustomStaticDataSource();
                                 sds.SetStream(itemOutStream);
                                 
-                                var fileName = file.FileName;
                                 var ze = new ZipEntry(file.FileName);
                                 zFile.Add(sds, ze);
                                 
@@ -242,17 +238,17 @@ namespace DRAVIRIO.Tickets.API.Service
                 // Creando nuevo root ticket
                 return new WebTicket
                 {
-                    Llave = string.IsNullOrEmpty((string) dataCollections["llave"])
+                    Llave = string.IsNullOrEmpty(dataCollections["llave"])
                         ? Fail("LLave")
                         : dataCollections["llave"],
-                    SisId = long.Parse((string) (dataCollections["sisid"] == "0" ? Fail("SisId") : dataCollections["sisid"])),
-                    SisDesc = string.IsNullOrEmpty((string) dataCollections["sisdesc"])
+                    SisId = long.Parse(dataCollections["sisid"] == "0" ? Fail("SisId") : dataCollections["sisid"]),
+                    SisDesc = string.IsNullOrEmpty(dataCollections["sisdesc"])
                         ? Fail("SisDesc")
                         : dataCollections["sisdesc"],
-                    Asunto = string.IsNullOrEmpty((string) dataCollections["asunto"])
+                    Asunto = string.IsNullOrEmpty(dataCollections["asunto"])
                         ? Fail("Asunto")
                         : dataCollections["asunto"],
-                    Texto = string.IsNullOrEmpty((string) dataCollections["texto"])
+                    Texto = string.IsNullOrEmpty(dataCollections["texto"])
                         ? Fail("Texto")
                         : dataCollections["texto"],
                     // Head asignados al webticket
@@ -273,19 +269,19 @@ namespace DRAVIRIO.Tickets.API.Service
                 // Actualizando ticket existente (creando child ticket)
                 return new WebTicket
                 {
-                    Llave = string.IsNullOrEmpty((string) dataCollections["llave"])
+                    Llave = string.IsNullOrEmpty(dataCollections["llave"])
                         ? parentTicket.Llave
-                        : (string) dataCollections["llave"],
-                    SisId = string.IsNullOrEmpty((string) dataCollections["sisid"])
+                        : dataCollections["llave"],
+                    SisId = string.IsNullOrEmpty(dataCollections["sisid"])
                         ? parentTicket.SisId
                         : long.Parse(dataCollections["sisid"]),
-                    SisDesc = string.IsNullOrEmpty((string) dataCollections["sisdesc"])
+                    SisDesc = string.IsNullOrEmpty(dataCollections["sisdesc"])
                         ? parentTicket.SisDesc
-                        : (string) dataCollections["sisdesc"],
-                    Asunto = string.IsNullOrEmpty((string) dataCollections["asunto"])
+                        : dataCollections["sisdesc"],
+                    Asunto = string.IsNullOrEmpty(dataCollections["asunto"])
                         ? parentTicket.Asunto
-                        : (string) dataCollections["asunto"],
-                    Texto = string.IsNullOrEmpty((string) dataCollections["texto"])
+                        : dataCollections["asunto"],
+                    Texto = string.IsNullOrEmpty(dataCollections["texto"])
                         ? Fail("Texto")
                         : dataCollections["texto"],
                     // Head asignados al webticket
