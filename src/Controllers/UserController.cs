@@ -216,13 +216,13 @@ namespace DRAVIRIO.Tickets.API.Controllers
                 // A result of -2 together with an error means the user id was not found and maps
                 // to 404. Any other error stays 200. On success the service's integer result is
                 // returned to the caller.
-                int message = userService.Update(id, userRegister);
+                int result = userService.Update(id, userRegister);
                 if (userService.HasErrors())
                 {
-                    if (message == -2) return NotFound(new ApiResponse<ErrorModel>(userService.LastError));
+                    if (result == -2) return NotFound(new ApiResponse<ErrorModel>(userService.LastError));
                     return Ok(new ApiResponse<ErrorModel>(userService.LastError));
                 }
-                return Ok(new ApiResponse<int, ErrorModel>(message, ErrorModel.NoError()));
+                return Ok(new ApiResponse<int, ErrorModel>(result, ErrorModel.NoError()));
             }
             catch (Exception ex)
             {
@@ -238,13 +238,13 @@ namespace DRAVIRIO.Tickets.API.Controllers
                 UserService userService = new UserService();
                 // Same -2 convention as Update: 404 only for not found. Other errors stay 200, and
                 // on success the service's integer result is returned.
-                int message = userService.DeleteUser(id);
+                int result = userService.DeleteUser(id);
                 if (userService.HasErrors())
                 {
-                    if (message == -2) return NotFound(new ApiResponse<ErrorModel>(userService.LastError));
+                    if (result == -2) return NotFound(new ApiResponse<ErrorModel>(userService.LastError));
                     return Ok(new ApiResponse<ErrorModel>(userService.LastError));
                 }
-                return Ok(new ApiResponse<int, ErrorModel>(message, ErrorModel.NoError()));
+                return Ok(new ApiResponse<int, ErrorModel>(result, ErrorModel.NoError()));
             }
             catch (Exception ex)
             {
@@ -282,13 +282,13 @@ namespace DRAVIRIO.Tickets.API.Controllers
             {
                 // Same -2 convention as Update: 404 only for not found. Other errors stay 200, and
                 // on success the service's integer result is returned.
-                int message = userService.UpdateProfile(userRegister);
+                int result = userService.UpdateProfile(userRegister);
                 if (userService.HasErrors())
                 {
-                    if (message == -2) return NotFound(new ApiResponse<ErrorModel>(userService.LastError));
+                    if (result == -2) return NotFound(new ApiResponse<ErrorModel>(userService.LastError));
                     return Ok(new ApiResponse<ErrorModel>(userService.LastError));
                 }
-                return Ok(new ApiResponse<int, ErrorModel>(message, ErrorModel.NoError()));
+                return Ok(new ApiResponse<int, ErrorModel>(result, ErrorModel.NoError()));
             }
             catch (Exception ex)
             {

@@ -44,7 +44,7 @@ namespace DRAVIRIO.Tickets.API.Helpers
                 switch (emailType)
                 {
                     case Constants.EMAIL_REGISTER_USER:
-                        body = GenerateEmailAltaEfector(webUsuario);
+                        body = GenerateEmailVerificationUser(webUsuario);
                         subject = (customSubject != null) ? customSubject : "Correo de verificacion DRAVIRIO.";
                         break;
                     case Constants.EMAIL_START_CHANGE_PWD:
@@ -132,9 +132,8 @@ namespace DRAVIRIO.Tickets.API.Helpers
         public void SendEmailNoticeCloseTicket(WebUsuario webUsuario, string nroTicket, string titleTicket, string dateClose)
         {
             GenerateEmailNoticeCloseTicket(nroTicket, titleTicket, dateClose);
-            DateTime dateClose2 = DateTime.ParseExact(dateClose, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
-            DateTime dateNow = DateTime.Today;
-            int diasCierre = (dateClose2 - dateNow).Days;
+            DateTime closeDate = DateTime.ParseExact(dateClose, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            int diasCierre = (closeDate - DateTime.Today).Days;
 
             string customSubject = "Sistema DRAVIRIO – Su ticket {numero_ticket} se cerrará dentro de {dias_cierre} días";
             customSubject = customSubject.Replace("{numero_ticket}", nroTicket);
@@ -156,7 +155,7 @@ namespace DRAVIRIO.Tickets.API.Helpers
             body = str;
         }
 
-        private string GenerateEmailAltaEfector(WebUsuario webUsuario)
+        private string GenerateEmailVerificationUser(WebUsuario webUsuario)
         {
             string path = Directory.GetCurrentDirectory() + "/views";
             string filename = "emailVerificationUser.html";

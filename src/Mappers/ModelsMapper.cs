@@ -207,10 +207,9 @@ namespace DRAVIRIO.Tickets.API.Mappers
         public static List<WebParametroDto> MapListParametroToDto(List<WebParametro> listParametro)
         {
             var listParametroDto = new List<WebParametroDto>();
-            // The loop variable is named novedad but holds a WebParametro.
-            foreach(var novedad in listParametro)
+            foreach(var parametro in listParametro)
             {
-                listParametroDto.Add(ModelsMapper.MapParametroToDto(novedad));
+                listParametroDto.Add(ModelsMapper.MapParametroToDto(parametro));
             }
             return listParametroDto;
         }

@@ -46,14 +46,14 @@ namespace DRAVIRIO.Tickets.API.Service
                         }
                         else
                         {
-                            CRMService cRMService = new CRMService();
+                            CRMService crmService = new CRMService();
 
-                            long? regisCli = cRMService.GetClientID(user.Cuit);
+                            long? regisCli = crmService.GetClientID(user.Cuit);
 
-                            if (cRMService.HasErrors())
+                            if (crmService.HasErrors())
                             {
                                 //we found an error while trying to get the client
-                                SetError(cRMService.LastError.Code, cRMService.LastError.Message);
+                                SetError(crmService.LastError.Code, crmService.LastError.Message);
                                 return null;
                             }
 
@@ -502,26 +502,26 @@ namespace DRAVIRIO.Tickets.API.Service
                         return;
                     }
 
-                    CRMService cRMService = new CRMService();
+                    CRMService crmService = new CRMService();
 
-                    long? regisCli = cRMService.GetClientID(user.Cuit);
+                    long? regisCli = crmService.GetClientID(user.Cuit);
 
-                    if (cRMService.HasErrors())
+                    if (crmService.HasErrors())
                     {
                         //we found an error while trying to get the client
-                        SetError(cRMService.LastError.Code, cRMService.LastError.Message);
+                        SetError(crmService.LastError.Code, crmService.LastError.Message);
                         return;
                     }
 
                     if (SessionHelper.IsCla())
                     {
                         long loggedId = SessionHelper.GetUserId();
-                        var superUser = context.WebUsuarios.Where(x => x.Id == loggedId).FirstOrDefault();
+                        var loggedUser = context.WebUsuarios.Where(x => x.Id == loggedId).FirstOrDefault();
 
                         //Force no change even if the req has a different regisCli value. admins cannot choose another company
-                        if (regisCli != superUser.ClienteId)
+                        if (regisCli != loggedUser.ClienteId)
                         {
-                            regisCli = superUser.ClienteId;
+                            regisCli = loggedUser.ClienteId;
                         }
                     }
 
@@ -593,7 +593,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 using (var context = new DataContext())
                 {
-                    CRMService cRMService = new CRMService();
+                    CRMService crmService = new CRMService();
                     WebUsuario tempUsr = InSessionScope(context.WebUsuarios.Where(x => x.Id == id)).AsNoTracking().FirstOrDefault();
 
                     if (tempUsr == null)
@@ -602,7 +602,7 @@ namespace DRAVIRIO.Tickets.API.Service
                         return -2;
                     }
 
-                    long? regisCli = cRMService.GetClientID(user.Cuit);
+                    long? regisCli = crmService.GetClientID(user.Cuit);
                     //as in Add, a client admin cannot choose another company
                     if (SessionHelper.IsCla()) regisCli = tempUsr.ClienteId;
 
@@ -688,7 +688,7 @@ namespace DRAVIRIO.Tickets.API.Service
 
                 using (var context = new DataContext())
                 {
-                    CRMService cRMService = new CRMService();
+                    CRMService crmService = new CRMService();
 
                     WebUsuario tempUsr = context.WebUsuarios.Where(x => x.Id == SessionHelper.GetUserId()).AsNoTracking().FirstOrDefault();
 
@@ -698,7 +698,7 @@ namespace DRAVIRIO.Tickets.API.Service
                         return -2;
                     }
 
-                    long? regisCli = cRMService.GetClientID(user.Cuit);
+                    long? regisCli = crmService.GetClientID(user.Cuit);
 
                     //a user cannot move itself to another company
                     if (regisCli.HasValue && regisCli != tempUsr.ClienteId)
