@@ -47,9 +47,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 using (var context = new DataContext())
                 {
-                    var usuarios = GetScopeUserIds(context);
-                    var webTicket = context.WebTicket.FirstOrDefault(wt =>
-                        wt.Id == id && wt.ParentId == null && usuarios.Contains(wt.UsuarioId));
+                    var webTicket = FindRootTicketInScope(context, id);
                     if (webTicket == null)
                     {
                         SetError(Errors.ERR_CMN_NOT_FOUND_CODE, Errors.ERR_CMN_NOT_FOUND_MESSAGE);
@@ -152,6 +150,17 @@ namespace DRAVIRIO.Tickets.API.Service
             }
 
             return new List<long> { SessionHelper.GetUserId() };
+        }
+
+        /// <summary>
+        /// The root web ticket with this id when its user is within the session's scope; null
+        /// otherwise.
+        /// </summary>
+        private static WebTicket FindRootTicketInScope(DataContext context, int id)
+        {
+            var usuarios = GetScopeUserIds(context);
+            return context.WebTicket.FirstOrDefault(wt =>
+                wt.Id == id && wt.ParentId == null && usuarios.Contains(wt.UsuarioId));
         }
     }
 }

@@ -515,10 +515,7 @@ namespace DRAVIRIO.Tickets.API.Service
             {
                 using (var context = new DataContext())
                 {
-                    var usuarios = GetScopeUserIds(context);
-                    var webTicket = context.WebTicket.
-                            FirstOrDefault(wt =>
-                            wt.Id == id && wt.ParentId == null && usuarios.Contains(wt.UsuarioId));
+                    var webTicket = FindRootTicketInScope(context, id);
                     if (webTicket == null)
                     {
                         SetError(Errors.ERR_CMN_UNEXPECTED_CODE, "Error en servidor:  No se encontró el Ticket.");
